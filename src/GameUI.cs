@@ -393,7 +393,7 @@ public class GameUI : MonoBehaviour , MsgMediator
 				lap.text = (curLap + 1) + "/" + XGlobal.instance.curCfgMatch.lap;
 		}
 		
-		public void updateRankIdx (int idx, bool showTip)
+		public void updateRankIdx (int idx, bool showTip = true)
 		{
 				rankIdx.text = idx + "/" + RaceScene.instance.getRacerCount ();
 				if (showTip) {
@@ -625,7 +625,7 @@ public class GameUI : MonoBehaviour , MsgMediator
 				}
 		}
 		
-		public void resetTip (TipType type, bool show)
+		public void resetTip (TipType type, bool show = true)
 		{
 			switch (type) {
 			case TipType.FlyTime:

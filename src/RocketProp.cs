@@ -50,14 +50,14 @@ public class RocketProp : MonoBehaviour {
             return;
         }
 
-        // Any distance under 2000 squared lands here, so the 5x branch below is never reached.
-        if (temp.sqrMagnitude < 2000)
-        {
-            transform.position += transform.forward * speed * Time.deltaTime * 2.5f;
-        }
-        else if (temp.sqrMagnitude < 1000)
+        // Speed rises as it closes: 5x inside squared distance 1000, 2.5x inside 2000, 1x beyond.
+        if (temp.sqrMagnitude < 1000)
         {
             transform.position += transform.forward * speed * Time.deltaTime * 5;
+        }
+        else if (temp.sqrMagnitude < 2000)
+        {
+            transform.position += transform.forward * speed * Time.deltaTime * 2.5f;
         }
         else
         {

@@ -1,7 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using XGameConfigs;
+using static XGameConfigs;
 using XUtils;
 
 [RequireComponent(typeof(Rigidbody))]

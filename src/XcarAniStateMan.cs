@@ -5,7 +5,7 @@ using UnityEngine;
 /// </summary>
 public class XcarAniStateMan : MonoBehaviour {
 
-    public void SetXCarState(XcarAniState state, bool nowstate)
+    public void SetXCarState(XcarAniState state, bool nowstate = true)
     {
         if (state == XcarAniState.XcarTurnOVer)
         {
