@@ -1,0 +1,1 @@
+public enum TablePropType {SpeedUp, Magnet, Dynamite, Rocket, Bomb, BombBobo}

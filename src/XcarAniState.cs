@@ -1,0 +1,1 @@
+public enum XcarAniState {Empty, XcarTurnOVer, XcarRotate}
