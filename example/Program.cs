@@ -233,8 +233,9 @@ public class HudReader
 		}
 		GameUI ui = GameUI.instance;
 		XCarController car = RaceScene.instance.playerCarEngine;
-		return string.Format (CultureInfo.InvariantCulture, "lap {0} rank {1} speed {2} time {3} nitro {4:0} | {5} nos {6} | {7}",
+		string order = string.Join (" ", RaceScene.instance.getAllRankedRacers ().Select (c => c.carName + "(lap " + c.getCurLap () + ")"));
+		return string.Format (CultureInfo.InvariantCulture, "lap {0} rank {1} speed {2} time {3} nitro {4:0} | {5} nos {6} | order {7} | {8}",
 			ui.lap.gameObject.activeInHierarchy ? ui.lap.text : "-", ui.rankIdx.text, ui.speed.text, ui.totalTime.text,
-			ui.nitroBar.value * 100, car.state, car.nitroState, Shown (true));
+			ui.nitroBar.value * 100, car.state, car.nitroState, order, Shown (true));
 	}
 }

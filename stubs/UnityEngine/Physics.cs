@@ -172,6 +172,8 @@ namespace UnityEngine
                     a.center += n * pen;
                     float vn = Vector3.Dot(rb.velocity, n);
                     if (vn < 0) rb.velocity -= n * vn;
+                    // A body resting on a static top face settles flat on it, keeping its heading.
+                    if (axis == 1 && dir > 0) rb.transform.rotation = Quaternion.FromToRotation(rb.transform.up, Vector3.up) * rb.transform.rotation;
                 }
             }
 

@@ -1,0 +1,30 @@
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class AiTests
+{
+	[Fact]
+	public void AiCarsBoostAndLapOnTheirOwnAndTheRankingFollowsProgress ()
+	{
+		Sim.Load ("Race");
+		HashSet<string> boosted = new HashSet<string> ();
+		foreach (XCarController car in RaceScene.instance.aiCarList) {
+			XCarController c = car;
+			c.OnNosStateChanged += st => boosted.Add (c.carName);
+		}
+		Assert.True (Sim.RunUntil (() => RaceScene.instance.aiCarList.All (c => c.getCurLap () >= 1), 45), "an AI car never completes a lap");
+		Assert.Equal (3, boosted.Count);
+		XCarController[] ranked = RaceScene.instance.getAllRankedRacers ();
+		float[] progress = RaceScene.instance.rankedCarsTargetDis;
+		for (int i = 1; i < ranked.Length; ++i) {
+			Assert.True (progress [i - 1] >= progress [i]);
+			Assert.True (ranked [i - 1].getCurLap () >= ranked [i].getCurLap ());
+		}
+		foreach (XCarController car in RaceScene.instance.aiCarList) {
+			Assert.Equal (System.Array.IndexOf (ranked, car) + 1, car.rankIdx);
+		}
+		Assert.Equal (System.Array.IndexOf (ranked, Sim.Player) + 1 + "/4", GameUI.instance.rankIdx.text);
+	}
+}
