@@ -28,3 +28,33 @@ public class AiTests
 		Assert.Equal (System.Array.IndexOf (ranked, Sim.Player) + 1 + "/4", GameUI.instance.rankIdx.text);
 	}
 }
+
+public class RankingRulesTests
+{
+	[Fact]
+	public void TurningRoundShowsTheReverseTipAndTurningBackHidesIt ()
+	{
+		Sim.StartRace ();
+		Engine.Run (2);
+		Assert.False (Sim.Showing ("BaseUI/ReverseDirTip"));
+		GameObject right = Sim.Ui ("BaseUI/Control-Touch/BtnR");
+		Engine.PointerDown (right);
+		Assert.True (Sim.RunUntil (() => Sim.Showing ("BaseUI/ReverseDirTip"), 3), "no reverse tip while heading back");
+		Assert.True (Sim.RunUntil (() => !Sim.Showing ("BaseUI/ReverseDirTip"), 3), "the reverse tip stays after turning back");
+		Engine.PointerUp (right);
+		Assert.False (RaceScene.instance.reverseDir);
+	}
+
+	[Fact]
+	public void TheFrontCarTipNamesTheCarJustAheadWithItsDistance ()
+	{
+		Sim.StartRace ();
+		Engine.Run (1);
+		XCarController[] ranked = RaceScene.instance.getAllRankedRacers ();
+		int idx = System.Array.IndexOf (ranked, Sim.Player);
+		Assert.True (idx > 0);
+		Assert.True (Sim.Showing ("BaseUI/FrontCarTip"));
+		Assert.Equal (ranked [idx - 1].carName, Sim.Ui ("BaseUI/FrontCarTip/Name").GetComponent<UnityEngine.UI.Text> ().text);
+		Assert.Equal (((int)Vector3.Distance (ranked [idx - 1].trans.position, Sim.Player.trans.position)).ToString (), GameUI.instance.frontCarDis.text);
+	}
+}
