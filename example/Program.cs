@@ -88,7 +88,14 @@ public static class Program
 			Engine.acceleration = new Vector3 (float.Parse (arg, CultureInfo.InvariantCulture), 0, 0);
 			return "";
 		}
-		GameObject go = Engine.Find (arg);
+		// PATH#N: the N-th (from 1) of the objects of that name under the same parent
+		string[] pathAndIndex = arg.Split ('#');
+		GameObject go = Engine.Find (pathAndIndex [0]);
+		if (go != null && pathAndIndex.Length > 1) {
+			Transform[] same = go.transform.parent.Cast<Transform> ().Where (c => c.name == go.name).ToArray ();
+			int n = int.Parse (pathAndIndex [1]);
+			go = n >= 1 && n <= same.Length ? same [n - 1].gameObject : null;
+		}
 		if (go == null) {
 			return " (nothing there)";
 		}
@@ -131,8 +138,13 @@ public class HudReader
 	RaceScene race;
 	Dictionary<XCarController, string> carFlags = new Dictionary<XCarController, string> ();
 
+	// a scene loaded at the end of this frame has not started yet (Start runs before its first
+	// frame): what it shows is read from the next frame on
+	bool starting;
+
 	public void Watch (float t)
 	{
+		starting = false;
 		if (Application.loadedLevelName != scene || (race == null) != (RaceScene.instance == null) || race != RaceScene.instance) {
 			scene = Application.loadedLevelName;
 			race = RaceScene.instance;
@@ -145,6 +157,8 @@ public class HudReader
 					c.OnNosStateChanged += st => Console.WriteLine (Program.Stamp (Program.now) + "[car] " + c.carName + " nitro " + st);
 				}
 			}
+			starting = true;
+			return;
 		}
 		string now = Shown (false);
 		if (now != shown) {
@@ -197,14 +211,15 @@ public class HudReader
 			Transform s = select.transform;
 			parts.Add ("championship \"" + select.uiLevelName.text + "\" stars " + s.Find ("Title/BG/Lab-StarCount").GetComponent<Text> ().text);
 			foreach (UIMatchListItem item in select.uiMatchItemRoot.GetComponentsInChildren<UIMatchListItem> ()) {
-				parts.Add ("item " + item.index + " [" + item.matchType.text + " | " + item.fieldName.text + (item.unlockedState ? "" : " | locked")
+				parts.Add ("item " + item.index + " [" + item.matchType.text + " | " + item.fieldName.text + (item.unlockedState ? "" : " | locked" + Texts (item.lockObj.transform))
 					+ (item.toggle.isOn ? " | selected" : "") + "]");
 			}
 			if (select.uiFieldName.text != "") {
 				parts.Add ("field \"" + select.uiFieldName.text + "\" picture " + (select.uiPicture.texture != null ? select.uiPicture.texture.name : "-")
 					+ " best " + select.bestTime.text + " limit " + select.limitCarInfo.text + " mode \"" + select.modeInfo.text + "\"");
 			}
-			parts.Add ("RaceNow " + (s.Find ("Panel/Btn-RaceNow").GetComponent<Button> ().interactable ? "enabled" : "disabled"));
+			parts.Add ("RaceNow " + (s.Find ("Panel/Btn-RaceNow").GetComponent<Button> ().interactable ? "enabled" : "disabled")
+				+ " (" + s.Find ("Panel/Btn-RaceNow").GetComponent<Image> ().material.shader.name + ")");
 			Transform unlock = s.Find ("Unlock");
 			if (unlock.gameObject.activeSelf) {
 				parts.Add ("Unlock" + Texts (unlock));
@@ -228,14 +243,18 @@ public class HudReader
 
 	public string Status ()
 	{
+		if (starting) {
+			return "loading " + scene;
+		}
 		if (GameUI.instance == null || RaceScene.instance == null) {
 			return Shown (true);
 		}
 		GameUI ui = GameUI.instance;
 		XCarController car = RaceScene.instance.playerCarEngine;
 		string order = string.Join (" ", RaceScene.instance.getAllRankedRacers ().Select (c => c.carName + "(lap " + c.getCurLap () + ")"));
-		return string.Format (CultureInfo.InvariantCulture, "lap {0} rank {1} speed {2} time {3} nitro {4:0} | {5} nos {6} | order {7} | {8}",
+		return string.Format (CultureInfo.InvariantCulture, "lap {0} rank {1} speed {2} time {3} nitro {4:0} | {5} nos {6} heading {9:0} cam {10:0.0}m | order {7} | {8}",
 			ui.lap.gameObject.activeInHierarchy ? ui.lap.text : "-", ui.rankIdx.text, ui.speed.text, ui.totalTime.text,
-			ui.nitroBar.value * 100, car.state, car.nitroState, order, Shown (true));
+			ui.nitroBar.value * 100, car.state, car.nitroState, order, Shown (true), car.trans.eulerAngles.y,
+			Vector3.Distance (Vector3.Scale (Camera.main.transform.position, new Vector3 (1, 0, 1)), Vector3.Scale (car.trans.position, new Vector3 (1, 0, 1))));
 	}
 }

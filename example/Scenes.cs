@@ -277,6 +277,7 @@ public static class Scenes
 		ctrl.steerLimitCurve = Curve (1, 0.25f);
 		ctrl.driftAngularCurve = Curve (1, 1);
 		ctrl.driftAngularSpeedCurve = Curve (1, 0.3f);
+		ctrl.driftAngularSpeed = 600;	// the body turns into the drift faster than the car's path turns
 		ctrl.engineClip = Clip ("car_engine");
 		ctrl.skidClip = Clip ("car_skid");
 		ctrl.impactClip = Clip ("car_impact");
@@ -466,13 +467,19 @@ public static class Scenes
 		Ui ("GuideHandL", b);
 		Ui ("GuideHandR", b);
 		Transform guideTips = Ui ("GuideTips", b).transform;
+		// the tip of each step, naming the button(s) it highlights
+		string[][] tipTexts = {
+			new[] { "steer: BtnL/BtnR", "nitro: BtnNitroL/R", "nitro again: BtnNitroL/R", "brake: BtnBrakeL/R", "drift: BtnL + BtnBrakeR" },
+			new[] { "steer: tilt", "nitro: BtnNitroL", "nitro again: BtnNitroL", "brake: BtnBrakeR", "drift: tilt + BtnBrakeR" }
+		};
 		foreach (string mode in new[] { "Touch", "Tilt" }) {
 			Transform m = Ui (mode, guideTips).transform;
-			foreach (string n in new[] { "Direction", "Nitro1", "Nitro2", "Brake", "Drift" }) {
-				Ui (n, m);
+			string[] names = { "Direction", "Nitro1", "Nitro2", "Brake", "Drift" };
+			for (int i = 0; i < names.Length; ++i) {
+				Label (names [i], m, tipTexts [mode == "Touch" ? 0 : 1] [i]);
 			}
 		}
-		Label ("Time", Ui ("EliminationTimer", b).transform);
+		Label ("Time", Ui ("EliminationTimer", b).transform, "20");
 		Label ("Lab", Ui ("Tip", Ui ("EliminationTip", b).transform).transform);
 		Transform timeTrial = Ui ("TimeTrial", b).transform;
 		foreach (string n in new[] { "Lab-1st", "Lab-2nd", "Lab-3rd" }) {
@@ -523,12 +530,20 @@ public static class Scenes
 		item.toggle = go.AddComponent<Toggle> ();
 		item.matchType = Label ("MatchType", go.transform);
 		item.fieldName = Label ("FieldName", go.transform);
+		item.lockObj = Ui ("Lock", go.transform);
+		item.lockStarNum = Label ("StarNum", item.lockObj.transform);
+		item.selectedObj = Ui ("Selected", go.transform, false);
 		return go;
 	}
 
 	static void BuildGarage ()
 	{
 		BuildGlobals ();
+		foreach (XGameConfigs.MatchLevel level in XGameConfigs.instance.matchLevels) {
+			foreach (XGameConfigs.Match match in level.matches) {
+				Engine.AddResource ("RaceFieldTextures/" + match.showSceneName, new Texture2D (1, 1) { name = match.showSceneName });
+			}
+		}
 		GameObject root = Root ("Garage");
 		root.AddComponent<RectTransform> ().sizeDelta = new Vector2 (1280, 720);
 		root.AddComponent<Canvas> ();

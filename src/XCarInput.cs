@@ -34,6 +34,10 @@ public class XCarInput : MonoBehaviour
 		if (tiltSide != 0f) {
 			inputValue = Mathf.Clamp01 (Input.acceleration.x * tiltSide * tiltSensitivity);
 			pressed = inputValue > 0f;
+			// tilting ends the tutorial's steering step
+			if (pressed && GuideItem.forceGuiding && GuideItem.curGuideType == GuideItem.GuideType.Direction) {
+				GameUI.instance.hideGuide ();
+			}
 		}
 	}
 }

@@ -74,6 +74,10 @@ public static class Sim
 		GameObject left = Ui ("BaseUI/Control-Touch/BtnL"), right = Ui ("BaseUI/Control-Touch/BtnR");
 		bool l = false, r = false;
 		bool result = RunUntil (() => {
+			// done is seen before any press: a press could end what it waits for (a tutorial step)
+			if (done ()) {
+				return true;
+			}
 			Vector3 to = XRoadSystem.instance.pathNodes [Player.curTargetIdx].position - Player.trans.position;
 			float side = Vector3.Cross (Player.trans.forward, to.normalized).y;
 			if (side > 0.1f != r) {
@@ -84,7 +88,7 @@ public static class Sim
 				l = !l;
 				(l ? (Action<GameObject>)Engine.PointerDown : Engine.PointerUp) (left);
 			}
-			return done ();
+			return false;
 		}, seconds);
 		Engine.PointerUp (left);
 		Engine.PointerUp (right);
