@@ -86,14 +86,13 @@ public class RaceScene : MonoBehaviour
 
 	void Update ()
 	{
-		if (!GameUI.isReady) {
+		// the order is final once the race is over
+		if (!GameUI.isReady || GameUI.levelComplete) {
 			return;
 		}
 		updateRanking ();
-		if (!GameUI.levelComplete) {
-			updateFrontCar ();
-			updateReverseDir ();
-		}
+		updateFrontCar ();
+		updateReverseDir ();
 	}
 
 	// progress: path nodes passed since the start, less the distance to the next one
