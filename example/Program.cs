@@ -163,7 +163,7 @@ public class HudReader
 		string now = Shown (false);
 		if (now != shown) {
 			shown = now;
-			Console.WriteLine (Program.Stamp (t) + "showing: " + Shown (true));
+			Console.WriteLine (Program.Stamp (t) + "showing: " + (now == "" ? "nothing" : Shown (true)));
 		}
 		if (race == null || scene == "Garage") {
 			return;

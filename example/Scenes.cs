@@ -336,6 +336,8 @@ public static class Scenes
 		ctrl.fxRunNitro = new[] { Node ("RunNitro", t, new Vector3 (0, 0.4f, -2.1f)).transform };
 		ctrl.fxAccNitro1 = new[] { Node ("AccNitro1", t, new Vector3 (0, 0.4f, -2.1f)).transform };
 		ctrl.fxAccNitro2 = new[] { Node ("AccNitro2", t, new Vector3 (0, 0.4f, -2.1f)).transform };
+		poc.bombClip = Clip ("car_bomb_hit");
+		poc.rocketClip = Clip ("car_rocket_hit");
 		poc.bombSpawnLocalPos = Node ("BombSpawn", t, new Vector3 (0, 0.2f, -4)).transform;
 		poc.rocketSpawnLocalPos = Node ("RocketSpawn", t, new Vector3 (0, 2.5f, 3)).transform;
 		return car;

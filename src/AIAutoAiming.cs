@@ -272,6 +272,7 @@ public class AIAutoAiming : MonoBehaviour
     /// </summary>
     public void OnEnd(bool reset = true)
     {
+        StopAim = true;
         bodyRender.enabled = false;
         Effect.SetActive(true);
         PropManager.Instance.RocketBoSoundEf.Play();
