@@ -172,7 +172,8 @@ public class HudReader
 			Animator ani = car.trans.Find ("Self").GetComponent<Animator> ();
 			string flags = (ani.GetBool ("turnover") ? " turnover" : "") + (ani.GetBool ("Rotate") ? " spin" : "")
 				+ (car.trans.Find ("Self/Meshes").gameObject.layer == LayerMask.NameToLayer ("Flash") ? " reset-flashing" : "")
-				+ (car.eliminated ? " eliminated" : "");
+				+ (car.eliminated ? " eliminated" : "") + (car.car is XAICar && ((XAICar)car.car).GetItProp ? " took-item" : "")
+				+ (car.nitro1Consume == 0 ? " speed-up-item" : "");
 			string was;
 			carFlags.TryGetValue (car, out was);
 			if (was != null && flags != was && flags != "") {
