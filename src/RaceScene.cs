@@ -95,14 +95,13 @@ public class RaceScene : MonoBehaviour
 		updateReverseDir ();
 	}
 
-	// progress: path nodes passed since the start, less the distance to the next one
+	// progress: path nodes passed since the start line (node 0), less the distance to the next one;
+	// a car that backs over the last node before the start line has passed -1
 	float progress (XCarController car)
 	{
 		Transform[] nodes = XRoadSystem.instance.pathNodes;
-		int passed = car.getCurLap () * nodes.Length + car.curLapDetectList.Count;
-		if (car.curTargetIdx != 0 || car.curLapDetectList.Count > 0) {
-			passed++;
-		}
+		int count = car.curLapDetectList.Count;
+		int passed = car.getCurLap () * nodes.Length + count + (count > 0 || car.curTargetIdx == 1 ? 1 : car.curTargetIdx == 0 ? 0 : -1);
 		return passed * 10000f - Vector3.Distance (car.trans.position, nodes [car.curTargetIdx].position);
 	}
 

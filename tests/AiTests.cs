@@ -46,6 +46,16 @@ public class RankingRulesTests
 	}
 
 	[Fact]
+	public void ACarBackingOverTheLastNodeBeforeTheStartLineRanksBehindTheGrid ()
+	{
+		Sim.StartRace ();
+		Sim.Player.trans.position = new Vector3 (3, 0, -5);
+		Engine.Run (0.1f);
+		Assert.Equal (12, Sim.Player.curTargetIdx);
+		Assert.Same (Sim.Player, RaceScene.instance.getAllRankedRacers () [3]);
+	}
+
+	[Fact]
 	public void TheFrontCarTipNamesTheCarJustAheadWithItsDistance ()
 	{
 		Sim.StartRace ();
