@@ -366,16 +366,25 @@ public static class Scenes
 		return cam;
 	}
 
-	static GameObject RocketPrefab ()
+	// a rocket body: no gravity, a trigger box, its mesh "Body" and a hidden "Effect" with the blast "fire"
+	static GameObject RocketBody (string name)
 	{
-		GameObject go = Engine.NewPrefab ("Rocket");
+		GameObject go = Engine.NewPrefab (name);
 		go.AddComponent<Rigidbody> ().useGravity = false;
 		Box (go, Vector3.zero, new Vector3 (0.6f, 0.6f, 1.5f), true);
+		Mesh ("Body", go.transform, Vector3.zero, new Vector3 (0.4f, 0.4f, 1.5f));
+		GameObject effect = Node ("Effect", go.transform);
+		Fx ("fire", effect.transform);
+		effect.SetActive (false);
+		return go;
+	}
+
+	static GameObject RocketPrefab ()
+	{
+		GameObject go = RocketBody ("Rocket");
 		RocketProp rocket = go.AddComponent<RocketProp> ();
-		rocket.bodyRender = Mesh ("Body", go.transform, Vector3.zero, new Vector3 (0.4f, 0.4f, 1.5f));
-		rocket.Effect = Node ("Effect", go.transform);
-		Fx ("fire", rocket.Effect.transform);
-		rocket.Effect.SetActive (false);
+		rocket.bodyRender = go.transform.Find ("Body").GetComponent<MeshRenderer> ();
+		rocket.Effect = go.transform.Find ("Effect").gameObject;
 		return go;
 	}
 
@@ -393,15 +402,12 @@ public static class Scenes
 
 	static GameObject AutoAimRocketPrefab ()
 	{
-		GameObject go = Engine.NewPrefab ("AutoAimRocket");
-		go.AddComponent<Rigidbody> ().useGravity = false;
-		Box (go, Vector3.zero, new Vector3 (0.6f, 0.6f, 1.5f), true);
+		GameObject go = RocketBody ("AutoAimRocket");
 		AIAutoAiming aim = go.AddComponent<AIAutoAiming> ();
 		aim.self = Node ("Rocket", go.transform);
-		aim.bodyRender = Mesh ("Body", go.transform, Vector3.zero, new Vector3 (0.4f, 0.4f, 1.5f));
+		aim.bodyRender = go.transform.Find ("Body").GetComponent<MeshRenderer> ();
 		aim.bodyRender.enabled = false;
-		aim.Effect = Node ("Effect", go.transform);
-		aim.Effect.SetActive (false);
+		aim.Effect = go.transform.Find ("Effect").gameObject;
 		return go;
 	}
 
