@@ -173,7 +173,9 @@ public class HudReader
 			string flags = (ani.GetBool ("turnover") ? " turnover" : "") + (ani.GetBool ("Rotate") ? " spin" : "")
 				+ (car.trans.Find ("Self/Meshes").gameObject.layer == LayerMask.NameToLayer ("Flash") ? " reset-flashing" : "")
 				+ (car.eliminated ? " eliminated" : "") + (car.car is XAICar && ((XAICar)car.car).GetItProp ? " took-item" : "")
-				+ (car.nitro1Consume == 0 ? " speed-up-item" : "");
+				+ (car.nitro1Consume == 0 ? " speed-up-item" : "")
+				+ (car.trans.Find ("Self/rc/Dynamite Red_vfx").gameObject.activeSelf ? " dynamite" : "")
+				+ (car.trans.Find ("Self/rc/Gan_dian_vfx").gameObject.activeSelf ? " gan-dian" : "");
 			string was;
 			carFlags.TryGetValue (car, out was);
 			if (was != null && flags != was && flags != "") {
