@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Events;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 public static class Scenes
@@ -454,8 +455,12 @@ public static class Scenes
 		}
 
 		Transform touch = Ui ("Control-Touch", b).transform;
-		foreach (string n in new[] { "BtnL", "BtnR", "BtnBrakeL", "BtnBrakeR", "BtnNitroL", "BtnNitroR" }) {
+		foreach (string n in new[] { "BtnL", "BtnR", "BtnBrakeL", "BtnNitroL" }) {
 			Btn (n, touch, null).gameObject.AddComponent<XCarButtonInput> ();
+		}
+		// the right-hand brake and nitro press their left-hand twin, whose input the car reads
+		foreach (string n in new[] { "BtnBrakeR", "BtnNitroR" }) {
+			Btn (n, touch, null).gameObject.AddComponent<TwinButton> ().twin = touch.Find (n.TrimEnd ('R') + "L").GetComponent<XCarButtonInput> ();
 		}
 		Transform tilt = Ui ("Control-Tilt", b).transform;
 		Ui ("BtnL", tilt).AddComponent<XCarInput> ().tiltSide = -1;
@@ -589,5 +594,24 @@ public static class Scenes
 		Btn ("BtnClose", unlockBG, ui.onClose).gameObject.AddComponent<UITapSound> ().tapSoundName = "sfx_tap";
 		root.SetActive (true);
 		ui.show ();
+	}
+}
+
+// Scene wiring: a press on this button is a press on its twin, which it makes pressable when this one is.
+public class TwinButton : MonoBehaviour, IPointerDownHandler, IPointerUpHandler
+{
+	public XCarButtonInput twin;
+
+	public void OnPointerDown (PointerEventData eventData)
+	{
+		if (GetComponent<Button> ().interactable) {
+			twin.GetComponent<Button> ().interactable = true;
+			twin.OnPointerDown (eventData);
+		}
+	}
+
+	public void OnPointerUp (PointerEventData eventData)
+	{
+		twin.OnPointerUp (eventData);
 	}
 }

@@ -141,7 +141,7 @@ public class DriveTests
 		Assert.Contains ("[audio] car_jet1", Sim.Log);
 		Assert.True (Sim.Showing ("BaseUI/Nos1_BG"));
 		Assert.True (Sim.RunUntil (() => p.currentSpeedKPH > p.topSpeedKPH + 5, 3), "the boost never passes the plain top speed");
-		Press ("BtnNitroL");
+		Press ("BtnNitroR");
 		Assert.Equal (Nos.Step2, p.nitroState);
 		Assert.True (Sim.Showing ("BaseUI/PerfectNitroTip") && Sim.Showing ("BaseUI/Nos2_BG"));
 		Assert.True (Sim.RunUntil (() => p.nitroState == Nos.None, 3), "the boost never runs out");

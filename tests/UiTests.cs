@@ -89,6 +89,11 @@ public class UiTests
 			}
 			GameObject button = Sim.Ui ("BaseUI/Control-Touch/" + buttons [i]);
 			Engine.PointerDown (button);
+			if (i == 4) {
+				// steering with the right-hand brake held: a drift
+				Sim.Hold ("BtnL", Engine.FrameStep);
+				Assert.Equal (XCarController.CarState.Drift, Sim.Player.state);
+			}
 			Engine.PointerUp (button);
 			Assert.Equal (1, Time.timeScale);
 			Assert.False (Sim.Showing ("BaseUI/GuideTips"));
