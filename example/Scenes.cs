@@ -529,6 +529,7 @@ public static class Scenes
 		ui.upgradeCarDlg = Ui ("UpgradeCarDlg", r, false).AddComponent<UpgradeCarDlg> ();
 		ui.innerShop = Ui ("InnerShop", r, false).AddComponent<InnerShop> ();
 		ui.rankDlg = Ui ("RankDlg", r, false).AddComponent<RankDlg> ();
+		ui.rankDlg.rankInfo = Label ("Info", ui.rankDlg.transform);
 		ui.changeNameDlg = Ui ("ChangeNameDlg", r, false).AddComponent<ChangeNameDlg> ();
 		root.SetActive (true);
 	}

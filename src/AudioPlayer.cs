@@ -18,7 +18,7 @@ public class AudioPlayer : MonoBehaviour
 	public AudioSource createSoundSource (Transform parent, float minDistance, float spatialBlend, AudioClip clip, bool loop = false, bool playNow = false, bool fromPrefab = false, GameObject prefab = null)
 	{
 		GameObject go;
-		if (fromPrefab && prefab != null) {
+		if (fromPrefab) {
 			go = XUtils.Tools.Instantiate (prefab, parent, Vector3.zero);
 		} else {
 			go = new GameObject (clip != null ? clip.name : "Sound");

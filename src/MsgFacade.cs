@@ -14,9 +14,7 @@ public static class MsgFacade
 
 	public static void registorMediator (MsgMediator mediator)
 	{
-		if (!mediators.Contains (mediator)) {
-			mediators.Add (mediator);
-		}
+		mediators.Add (mediator);
 	}
 
 	public static void removeMediator (MsgMediator mediator)

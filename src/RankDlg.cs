@@ -6,8 +6,6 @@ public class RankDlg : BaseUI
 
 	public void setRankInfo (string data)
 	{
-		if (rankInfo != null) {
-			rankInfo.text = data;
-		}
+		rankInfo.text = data;
 	}
 }

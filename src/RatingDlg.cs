@@ -24,12 +24,8 @@ public class RatingDlg : BaseUI
 				}
 			}
 		}
-		if (rankText != null) {
-			rankText.text = rank.ToString ();
-		}
-		if (timeText != null) {
-			timeText.text = XUtils.Tools.convertToMinuteTime ((int)(time * 1000));
-		}
+		rankText.text = rank.ToString ();
+		timeText.text = XUtils.Tools.convertToMinuteTime ((int)(time * 1000));
 		LocalDB.updateLevelBestTime (XGlobal.curBigLv, XGlobal.curSubLv, time);
 		if (rank >= 1 && rank <= 3) {
 			LocalDB.updateLevelStar (XGlobal.curBigLv, XGlobal.curSubLv, 4 - rank);

@@ -22,20 +22,14 @@ public class UIMatchListItem : MonoBehaviour
 		get { return selected; }
 		set {
 			selected = value;
-			if (selectedObj != null) {
-				selectedObj.SetActive (value);
-			}
+			selectedObj.SetActive (value);
 		}
 	}
 
 	public void updateUnlockedState (bool unlocked, int starNum)
 	{
 		unlockedState = unlocked;
-		if (lockObj != null) {
-			lockObj.SetActive (!unlocked);
-		}
-		if (lockStarNum != null) {
-			lockStarNum.text = starNum.ToString ();
-		}
+		lockObj.SetActive (!unlocked);
+		lockStarNum.text = starNum.ToString ();
 	}
 }

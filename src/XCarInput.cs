@@ -23,10 +23,7 @@ public class XCarInput : MonoBehaviour
 
 	public void ChangeSprite (Sprite sprite)
 	{
-		Image img = GetComponent<Image> ();
-		if (img != null) {
-			img.sprite = sprite;
-		}
+		GetComponent<Image> ().sprite = sprite;
 	}
 
 	protected void Update ()

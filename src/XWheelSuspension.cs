@@ -9,7 +9,7 @@ public class XWheelSuspension : MonoBehaviour
 
 	public void init (bool useKinematic, bool isPlayer)
 	{
-		// the ground ray needs no set-up for either kind of car
+		// empty: isTouchGround's ray needs no set-up, for the player's car or an AI car
 	}
 
 	public bool isTouchGround {

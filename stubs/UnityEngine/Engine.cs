@@ -14,7 +14,6 @@ namespace UnityEngine
         public const float FrameStep = 0.02f;
         public static Action<string> Log = Console.WriteLine;
         public static Vector3 acceleration;
-        public static float unscaledTime => (float)unscaled;
 
         internal static readonly List<GameObject> gos = new List<GameObject>();
         internal static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
@@ -243,8 +242,7 @@ namespace UnityEngine
         internal static Component AddComponent(GameObject go, Type type)
         {
             foreach (RequireComponent r in type.GetCustomAttributes(typeof(RequireComponent), true))
-                foreach (var rt in new[] { r.m_Type0, r.m_Type1, r.m_Type2 })
-                    if (rt != null && go.GetComponent(rt) == null) AddComponent(go, rt);
+                if (go.GetComponent(r.m_Type0) == null) AddComponent(go, r.m_Type0);
             if (typeof(Transform).IsAssignableFrom(type))
             {
                 if (type == typeof(RectTransform) && !(go.transform is RectTransform)) go.ReplaceTransform(new RectTransform());
@@ -396,7 +394,7 @@ namespace UnityEngine
                 Log("[error] Coroutine couldn't be started because the game object '" + mb.name + "' is inactive!");
                 return null;
             }
-            var c = new Coroutine { owner = mb, method = method, root = e };
+            var c = new Coroutine { owner = mb, method = method };
             c.stack.Push(e);
             coroutines.Add(c);
             Advance(c);

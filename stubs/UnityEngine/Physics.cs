@@ -5,21 +5,15 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum ForceMode { Force, Acceleration, Impulse, VelocityChange }
-
     public class Rigidbody : Component
     {
         public Vector3 velocity, angularVelocity, centerOfMass;
-        public float mass = 1, drag;
+        public float mass = 1;
         public bool isKinematic, useGravity = true;
-        public Vector3 position { get => transform.position; set => transform.position = value; }
-        public Quaternion rotation { get => transform.rotation; set => transform.rotation = value; }
 
-        public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force)
+        public void AddForce(Vector3 force)
         {
-            if (isKinematic) return;
-            float dt = Time.fixedDeltaTime, m = mass > 0 ? mass : 1;
-            velocity += mode == ForceMode.Force ? force / m * dt : mode == ForceMode.Acceleration ? force * dt : mode == ForceMode.Impulse ? force / m : force;
+            if (!isKinematic) velocity += force / (mass > 0 ? mass : 1) * Time.fixedDeltaTime;
         }
     }
 
@@ -64,15 +58,6 @@ namespace UnityEngine
         public override Bounds bounds => Box(transform, center, size);
     }
 
-    public struct RaycastHit
-    {
-        public Vector3 point, normal;
-        public float distance;
-        public Collider collider;
-        public Transform transform => collider?.transform;
-        public Rigidbody rigidbody => collider?.attachedRigidbody;
-    }
-
     public struct LayerMask
     {
         static readonly string[] names = { "Default", "TransparentFX", "Ignore Raycast", null, "Water", "UI", null, null, "Road", "Vehicle", "Flash", "Prop" };
@@ -96,40 +81,27 @@ namespace UnityEngine
             return amin.x < bmax.x && amax.x > bmin.x && amin.y < bmax.y && amax.y > bmin.y && amin.z < bmax.z && amax.z > bmin.z;
         }
 
+        // An enabled non-trigger collider box on the mask within maxDistance; boxes that contain the origin are not hit.
         public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = Mathf.Infinity, int layerMask = AllLayers)
-            => Raycast(origin, direction, out _, maxDistance, layerMask);
-
-        // Nearest enabled non-trigger collider box on the mask; boxes that contain the origin are not hit.
-        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = AllLayers)
         {
-            hitInfo = default;
             if (direction.sqrMagnitude < 1e-12f) return false;
             Vector3 d = direction.normalized;
-            float best = maxDistance;
-            bool hit = false;
             foreach (var c in colliderSnapshot())
             {
                 if (c.isTrigger || (layerMask & (1 << c.go.layer)) == 0) continue;
                 Bounds b = c.bounds;
                 float enter = float.NegativeInfinity, exit = float.PositiveInfinity;
-                int axis = -1;
                 bool miss = false;
                 for (int i = 0; i < 3 && !miss; i++)
                 {
                     if (Math.Abs(d[i]) < 1e-9f) { miss = origin[i] < b.min[i] || origin[i] > b.max[i]; continue; }
                     float t1 = (b.min[i] - origin[i]) / d[i], t2 = (b.max[i] - origin[i]) / d[i];
-                    float near = Math.Min(t1, t2), far = Math.Max(t1, t2);
-                    if (near > enter) { enter = near; axis = i; }
-                    exit = Math.Min(exit, far);
+                    enter = Math.Max(enter, Math.Min(t1, t2));
+                    exit = Math.Min(exit, Math.Max(t1, t2));
                 }
-                if (miss || axis < 0 || enter < 0 || enter > exit || enter > best) continue;
-                best = enter;
-                hit = true;
-                var n = Vector3.zero;
-                n[axis] = d[axis] > 0 ? -1 : 1;
-                hitInfo = new RaycastHit { point = origin + d * enter, normal = n, distance = enter, collider = c };
+                if (!miss && enter >= 0 && enter <= exit && enter <= maxDistance) return true;
             }
-            return hit;
+            return false;
         }
 
         static IEnumerable<Collider> colliderSnapshot() => Engine.colliders.Where(Live).ToArray();

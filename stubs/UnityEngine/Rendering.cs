@@ -1,7 +1,6 @@
 // Stand-in for the Unity engine (not Unity's code): rendering, audio and effects as state only (no pixels, no sound), assets, Gizmos.
 using System;
 using System.Collections.Generic;
-using System.Text;
 
 namespace UnityEngine
 {
@@ -10,8 +9,6 @@ namespace UnityEngine
         public bool enabled = true;
         Material shared;
         [NonSerialized] bool own;
-
-        public Material sharedMaterial { get => shared; set { shared = value; own = false; } }
 
         // The first read makes this renderer its own copy, as Unity does.
         public Material material
@@ -49,7 +46,6 @@ namespace UnityEngine
             if (index >= points.Length) Array.Resize(ref points, index + 1);
             points[index] = position;
         }
-        public Vector3 GetPosition(int index) => points[index];
     }
 
     public class Shader : Object
@@ -80,9 +76,7 @@ namespace UnityEngine
             name = source.name;
         }
 
-        public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
         public void SetTexture(string name, Texture value) => textures[name] = value;
-        public Texture GetTexture(string name) => textures.TryGetValue(name, out var t) ? t : null;
         internal override Object CloneObject() => new Material(this);
     }
 
@@ -97,8 +91,6 @@ namespace UnityEngine
         public Texture2D(int width, int height) { this.width = width; this.height = height; }
     }
 
-    public class Cubemap : Texture { }
-
     public class Sprite : Object
     {
         public Texture2D texture;
@@ -109,7 +101,6 @@ namespace UnityEngine
         public TextAsset() : this("") { }
         public TextAsset(string text) { this.text = text; }
         public string text { get; }
-        public byte[] bytes => Encoding.UTF8.GetBytes(text);
     }
 
     public class Camera : Behaviour
@@ -180,9 +171,6 @@ namespace UnityEngine
         public void SetBool(string name, bool value) => parameters[name] = value;
         public bool GetBool(string name) => parameters.TryGetValue(name, out var v) && v is bool b && b;
         public void SetInteger(string name, int value) => parameters[name] = value;
-        public int GetInteger(string name) => parameters.TryGetValue(name, out var v) && v is int i ? i : 0;
-        public void SetTrigger(string name) => parameters[name] = true;
-        public void Play(string stateName, int layer = -1, float normalizedTime = float.NegativeInfinity) => state = stateName;
         public void Play(int stateNameHash, int layer = -1, float normalizedTime = float.NegativeInfinity) => state = stateNameHash;
     }
 
@@ -195,8 +183,8 @@ namespace UnityEngine
     public class AudioSource : Behaviour
     {
         public AudioClip clip;
+        public bool loop, playOnAwake = true;
         public float volume = 1, pitch = 1, minDistance = 1, spatialBlend;
-        public bool loop, mute, playOnAwake = true;
         [NonSerialized] internal bool playing;
         [NonSerialized] double started;
 
@@ -210,11 +198,6 @@ namespace UnityEngine
             playing = true;
             started = Engine.time;
             Engine.Log("[audio] " + clip.name);
-        }
-
-        public void PlayOneShot(AudioClip clip, float volumeScale = 1)
-        {
-            if (clip != null && isActiveAndEnabled) Engine.Log("[audio] " + clip.name);
         }
 
         public void Stop() => playing = false;

@@ -14,10 +14,8 @@ namespace UnityEngine
         public static float fixedDeltaTime = 0.02f;
         // Inside FixedUpdate, deltaTime is the fixed step, as in Unity.
         public static float deltaTime => Engine.inFixed ? fixedDeltaTime : Engine.frameDelta;
-        public static float unscaledDeltaTime => Engine.FrameStep;
         public static float time => (float)Engine.time;
         public static float unscaledTime => (float)Engine.unscaled;
-        public static int frameCount => Engine.frame;
     }
 
     public static class Input
@@ -52,7 +50,6 @@ namespace UnityEngine
 
     public static class Resources
     {
-        public static Object Load(string path) => Load(path, typeof(Object));
         public static T Load<T>(string path) where T : Object => Load(path, typeof(T)) as T;
 
         // What the host registered, else a text file under the output's Resources/ folder.
@@ -83,16 +80,11 @@ namespace UnityEngine
         public static int GetInt(string key, int defaultValue = 0) => prefs.TryGetValue(key, out var v) && v is int i ? i : defaultValue;
         public static float GetFloat(string key, float defaultValue = 0) => prefs.TryGetValue(key, out var v) && v is float f ? f : defaultValue;
         public static string GetString(string key, string defaultValue = "") => prefs.TryGetValue(key, out var v) && v is string s ? s : defaultValue;
-        public static bool HasKey(string key) => prefs.ContainsKey(key);
-        public static void DeleteKey(string key) => prefs.Remove(key);
         public static void DeleteAll() => prefs.Clear();
-        public static void Save() { }
     }
 
     public static class Debug
     {
-        public static void Log(object message) => Engine.Log(message?.ToString() ?? "Null");
-        public static void LogWarning(object message) => Engine.Log("[warning] " + (message?.ToString() ?? "Null"));
         public static void LogError(object message) => Engine.Log("[error] " + (message?.ToString() ?? "Null"));
     }
 
@@ -115,7 +107,6 @@ namespace UnityEngine
     public sealed class Coroutine : YieldInstruction
     {
         internal MonoBehaviour owner;
-        internal IEnumerator root;
         internal string method;
         internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
         internal bool done;

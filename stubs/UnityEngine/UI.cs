@@ -25,7 +25,6 @@ namespace UnityEngine.Events
     public abstract class UnityEventBase
     {
         internal List<Delegate> calls = new List<Delegate>();
-        public void RemoveAllListeners() => calls.Clear();
     }
 
     [Serializable]
@@ -70,8 +69,6 @@ namespace UnityEngine.EventSystems
 
     public class PointerEventData : BaseEventData
     {
-        public Vector2 position;
-        public PointerEventData() : base(null) { }
         public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
     }
 }
@@ -86,7 +83,6 @@ namespace UnityEngine.UI
         public static Material defaultGraphicMaterial => defaultMaterial ??= new Material(Shader.Find("UI/Default")) { name = "Default UI Material" };
         // Unset, it is the shared default UI material.
         public virtual Material material { get => mat ?? defaultGraphicMaterial; set => mat = value; }
-        public RectTransform rectTransform => transform as RectTransform;
     }
 
     public class Image : Graphic
