@@ -1,5 +1,4 @@
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -160,10 +159,22 @@ public class ItemTests
 	{
 		Sim.StartRace ();
 		XCarController owner = RaceScene.instance.aiCarList [0], far = RaceScene.instance.aiCarList [1], player = Sim.Player;
-		// what the box's AI branch calls when GetItemId draws Dynamite (a random draw by rank)
-		TablePropTrigger box = Engine.Find ("Track/PropBoxes").transform.GetChild (2).GetComponent<TablePropTrigger> ();
-		typeof (TablePropTrigger).GetMethod ("AIDynamite", BindingFlags.NonPublic | BindingFlags.Instance)
-			.Invoke (box, new object[] { owner.trans.Find ("Self/Meshes").GetComponent<Collider> () });
+		// a 3rd-placed AI car gets Dynamite from a box when RandomIdx keeps its first choice twice
+		// (a draw over 3): the draws are seeded so, each frame until it takes the box
+		int seed = 0;
+		do {
+			Random.InitState (++seed);
+		} while (Random.Range (0, 10) <= 3 || Random.Range (0, 10) <= 3);
+		float z = 60;
+		Assert.True (Sim.RunUntil (() => {
+			Random.InitState (seed);
+			Place (owner, new Vector3 (0, 0, z += 0.2f), 10);
+			Place (player, new Vector3 (4, 0, 80), 0);
+			Place (far, new Vector3 (-8, 0, 90), 0);
+			Place (RaceScene.instance.aiCarList [2], new Vector3 (8, 0, 40), 0);
+			return owner.GetComponent<XAICar> ().GetItProp;
+		}, 4), "the AI car never takes the box");
+		Assert.Equal (3, owner.rankIdx);
 		GameObject vfx = owner.trans.Find ("Self/rc/Dynamite Red_vfx").gameObject;
 		Assert.True (Sim.RunUntil (() => {
 			Place (owner, new Vector3 (0, 0, 60), 0);
