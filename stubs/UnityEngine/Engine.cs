@@ -228,7 +228,7 @@ namespace UnityEngine
             {
                 if (mb.started || !mb.awoken || !Live(mb)) continue;
                 mb.started = true;
-                if (Send(mb, "Start") is IEnumerator e) StartCoroutine(mb, e, null);
+                if (Send(mb, "Start") is IEnumerator e) StartCoroutine(mb, e);
             }
         }
 
@@ -386,7 +386,7 @@ namespace UnityEngine
 
         // ---- coroutines ----
 
-        internal static Coroutine StartCoroutine(MonoBehaviour mb, IEnumerator e, string method)
+        internal static Coroutine StartCoroutine(MonoBehaviour mb, IEnumerator e)
         {
             if (e == null) return null;
             if (mb.destroyed || mb.go.asset || !mb.go.activeInHierarchy)
@@ -394,7 +394,7 @@ namespace UnityEngine
                 Log("[error] Coroutine couldn't be started because the game object '" + mb.name + "' is inactive!");
                 return null;
             }
-            var c = new Coroutine { owner = mb, method = method };
+            var c = new Coroutine { owner = mb };
             c.stack.Push(e);
             coroutines.Add(c);
             Advance(c);

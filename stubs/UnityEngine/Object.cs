@@ -47,7 +47,6 @@ namespace UnityEngine
             foreach (var o in Engine.SceneObjects<T>()) return o;
             return null;
         }
-
     }
 
     public sealed class GameObject : Object
@@ -208,10 +207,11 @@ namespace UnityEngine
     {
         internal bool awoken, started, enableSent;
 
-        public Coroutine StartCoroutine(IEnumerator routine) => Engine.StartCoroutine(this, routine, null);
+        public Coroutine StartCoroutine(IEnumerator routine) => Engine.StartCoroutine(this, routine);
 
         public void StopCoroutine(Coroutine routine) => Engine.StopCoroutines(this, c => c == routine);
-        public void StopCoroutine(string methodName) => Engine.StopCoroutines(this, c => c.method == methodName);
+        // Stops only coroutines started by name, and none is: every one here starts from an IEnumerator.
+        public void StopCoroutine(string methodName) { }
     }
 
     public enum Space { World, Self }

@@ -104,7 +104,7 @@ namespace UnityEngine
             return false;
         }
 
-        static IEnumerable<Collider> colliderSnapshot() => Engine.colliders.Where(Live).ToArray();
+        static Collider[] colliderSnapshot() => Engine.colliders.Where(Live).ToArray();
 
         // One fixed step: integrate, push dynamic bodies out of static boxes, then trigger enter/exit.
         internal static void Simulate(float dt)
@@ -119,7 +119,7 @@ namespace UnityEngine
                 if (w > 1e-6f) t.rotation = Quaternion.AngleAxis(w * dt * Mathf.Rad2Deg, rb.angularVelocity / w) * t.rotation;
             }
 
-            var live = colliderSnapshot().ToArray();
+            var live = colliderSnapshot();
             var att = live.Select(c => c.attachedRigidbody).ToArray();
             var statics = new List<Bounds>();
             for (int i = 0; i < live.Length; i++) if (!live[i].isTrigger && att[i] is null) statics.Add(live[i].bounds);
