@@ -195,7 +195,7 @@ public class HudReader
 			Transform ui = GameUI.instance.transform;
 			GameObject countDown = GameObject.Find ("Countdown");
 			if (countDown != null) {
-				foreach (Transform c in Children (countDown.transform).Where (c => c.gameObject.activeSelf)) {
+				foreach (Transform c in countDown.transform.Cast<Transform> ().Where (c => c.gameObject.activeSelf)) {
 					parts.Add ("countdown " + c.name);
 				}
 			}
@@ -229,13 +229,6 @@ public class HudReader
 			}
 		}
 		return string.Join (", ", parts);
-	}
-
-	static IEnumerable<Transform> Children (Transform t)
-	{
-		for (int i = 0; i < t.childCount; ++i) {
-			yield return t.GetChild (i);
-		}
 	}
 
 	static string Texts (Transform t)
