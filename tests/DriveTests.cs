@@ -12,13 +12,6 @@ public class DriveTests
 		return Sim.Ui ("BaseUI/Control-Touch/" + name);
 	}
 
-	static void Press (string name)
-	{
-		Engine.PointerDown (Btn (name));
-		Engine.Step ();
-		Engine.PointerUp (Btn (name));
-	}
-
 	// The player's car on the first straight at the first corner, well over driftMinSpeed, then a right drift begun.
 	static XCarController DriftIntoTheFirstCorner ()
 	{
@@ -27,7 +20,7 @@ public class DriveTests
 		Assert.True (Sim.RunUntil (() => p.trans.position.z > 95, 6));
 		Engine.PointerDown (Btn ("BtnR"));
 		Engine.Step ();
-		Press ("BtnBrakeL");
+		Sim.Press ("BtnBrakeL");
 		Assert.Equal (State.Drift, p.state);
 		return p;
 	}
@@ -136,12 +129,12 @@ public class DriveTests
 		Engine.Run (1.1f);
 		Assert.False (Sim.Showing ("BaseUI/DriftTip"));
 
-		Press ("BtnNitroL");
+		Sim.Press ("BtnNitroL");
 		Assert.Equal (Nos.Step1, p.nitroState);
 		Assert.Contains ("[audio] car_jet1", Sim.Log);
 		Assert.True (Sim.Showing ("BaseUI/Nos1_BG"));
 		Assert.True (Sim.RunUntil (() => p.currentSpeedKPH > p.topSpeedKPH + 5, 3), "the boost never passes the plain top speed");
-		Press ("BtnNitroR");
+		Sim.Press ("BtnNitroR");
 		Assert.Equal (Nos.Step2, p.nitroState);
 		Assert.True (Sim.Showing ("BaseUI/PerfectNitroTip") && Sim.Showing ("BaseUI/Nos2_BG"));
 		Assert.True (Sim.RunUntil (() => p.nitroState == Nos.None, 3), "the boost never runs out");
@@ -161,7 +154,7 @@ public class DriveTests
 		Engine.PointerUp (Btn ("BtnBrakeL"));
 		Engine.PointerDown (Btn ("BtnR"));
 		Engine.Step ();
-		Press ("BtnBrakeL");
+		Sim.Press ("BtnBrakeL");
 		Assert.Equal (State.Drift, p.state);
 		Engine.Step ();
 		Assert.Equal (State.DriftOver, p.state);
@@ -176,13 +169,13 @@ public class DriveTests
 		// released: once the angle is under half, a counter-steer does not drift again
 		Engine.PointerUp (Btn ("BtnR"));
 		Assert.True (Sim.RunUntil (() => p.state == State.DriftOver && p.carAngleABS < 12, 1));
-		Press ("BtnL");
+		Sim.Press ("BtnL");
 		Assert.Equal (State.DriftOver, p.state);
 		Assert.True (Sim.RunUntil (() => p.state == State.Run, 2));
 		// a new drift, counter-steered at its full angle: a drift the other way
 		Engine.PointerDown (Btn ("BtnR"));
 		Engine.Step ();
-		Press ("BtnBrakeL");
+		Sim.Press ("BtnBrakeL");
 		Engine.Run (0.3f);
 		Assert.Equal (State.Drift, p.state);
 		Engine.PointerUp (Btn ("BtnR"));
@@ -200,7 +193,7 @@ public class DriveTests
 		Sim.StartRace ();
 		XCarController p = Sim.Player;
 		Assert.True (Sim.RunUntil (() => Sim.Showing ("BaseUI/Control-Touch"), 2));
-		Press ("BtnNitroL");
+		Sim.Press ("BtnNitroL");
 		Engine.Run (0.5f);
 		Assert.Equal (Nos.Step1, p.nitroState);
 		Engine.PointerDown (Btn ("BtnBrakeL"));

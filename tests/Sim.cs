@@ -59,11 +59,12 @@ public static class Sim
 		return Ui (path).activeInHierarchy;
 	}
 
-	public static void Hold (string button, float seconds)
+	// A touch button held for one frame.
+	public static void Press (string button)
 	{
 		GameObject b = Ui ("BaseUI/Control-Touch/" + button);
 		Engine.PointerDown (b);
-		Engine.Run (seconds);
+		Engine.Step ();
 		Engine.PointerUp (b);
 	}
 

@@ -91,7 +91,7 @@ public class UiTests
 			Engine.PointerDown (button);
 			if (i == 4) {
 				// steering with the right-hand brake held: a drift
-				Sim.Hold ("BtnL", Engine.FrameStep);
+				Sim.Press ("BtnL");
 				Assert.Equal (XCarController.CarState.Drift, Sim.Player.state);
 			}
 			Engine.PointerUp (button);
