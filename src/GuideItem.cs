@@ -21,7 +21,7 @@ public class GuideItem : MonoBehaviour
 
 	void OnTriggerEnter (Collider other)
 	{
-		if (used || !forceGuiding || RaceScene.instance == null) {
+		if (used || !forceGuiding) {
 			return;
 		}
 		if (other.GetComponentInParent<XCarController> () != RaceScene.instance.playerCarEngine) {

@@ -215,8 +215,6 @@ public class RaceScene : MonoBehaviour
 
 	public void hideMapCam ()
 	{
-		if (mapCam != null) {
-			mapCam.SetActive (false);
-		}
+		mapCam.SetActive (false);
 	}
 }

@@ -20,7 +20,7 @@ public class XCarCamera : MonoBehaviour
 
 	void LateUpdate ()
 	{
-		if (!GameUI.isReady || RaceScene.instance == null || RaceScene.instance.playerCarEngine == null) {
+		if (!GameUI.isReady) {
 			return;
 		}
 		Transform car = RaceScene.instance.playerCarEngine.trans;
