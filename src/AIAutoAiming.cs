@@ -101,24 +101,13 @@ public class AIAutoAiming : MonoBehaviour
             {
                 if (targets.Count > 1)
                 {
-                    // The pair loop keeps the index from the last pair compared, not a global
-                    // minimum, and never looks at the player slot; with three or more candidates
-                    // the result need not be the nearest.
-                    for (int i = 0; i < Racers; i++)
+                    // The nearest candidate wins, the player slot Racers included.
+                    temp = OneIdx;
+                    for (int i = 0; i <= Racers; i++)
                     {
-                        for (int j = i + 1; j < Racers; j++)
+                        if (targets.ContainsKey(i) && targets[i] < targets[temp])
                         {
-                            if (targets.ContainsKey(i) && targets.ContainsKey(j))
-                            {
-                                if (targets[i] < targets[j])
-                                {
-                                    temp = i;
-                                }
-                                else
-                                {
-                                    temp = j;
-                                }
-                            }
+                            temp = i;
                         }
                     }
                 }

@@ -83,23 +83,13 @@ public class AIautoAimingMagnet : MonoBehaviour
             {
                 if (targets.Count > 1)
                 {
-                    // Same pair loop as the rocket: last compared pair wins and the player slot is
-                    // not weighed.
-                    for (int i = 0; i < Racers; i++)
+                    // As the rocket: the nearest candidate wins, the player slot Racers included.
+                    temp = OneIdx;
+                    for (int i = 0; i <= Racers; i++)
                     {
-                        for (int j = i + 1; j < Racers; j++)
+                        if (targets.ContainsKey(i) && targets[i] < targets[temp])
                         {
-                            if (targets.ContainsKey(i) && targets.ContainsKey(j))
-                            {
-                                if (targets[i] < targets[j])
-                                {
-                                    temp = i;
-                                }
-                                else
-                                {
-                                    temp = j;
-                                }
-                            }
+                            temp = i;
                         }
                     }
                 }
@@ -283,7 +273,7 @@ public class AIautoAimingMagnet : MonoBehaviour
             {
                 transform.forward = temp.normalized;
             }
-            if (!Physics.Raycast(MainSelfCar.position, temp.normalized, temp.magnitude + 1, LayerMask.NameToLayer("Road")))
+            if (!Physics.Raycast(MainSelfCar.position, temp.normalized, temp.magnitude + 1, 1 << LayerMask.NameToLayer("Road")))
             {
                 // Turns the owner at most 0.1 rad per frame toward the target.
                 MainSelfCar.forward = Vector3.RotateTowards(MainSelfCar.forward, temp.normalized, 0.10f, 5f);

@@ -71,23 +71,13 @@ public class Aiming : MonoBehaviour
         {
             if (targets.Count > 1)
             {
-                // Last compared pair wins, as in the AI scripts, so with three or more candidates
-                // the pick need not be the nearest.
+                // The nearest candidate wins.
+                temp = oneIdx;
                 for (int i = 0; i < Racers; i++)
                 {
-                    for (int j = i + 1; j < Racers; j++)
+                    if (targets.ContainsKey(i) && targets[i] < targets[temp])
                     {
-                        if (targets.ContainsKey(i) && targets.ContainsKey(j))
-                        {
-                            if (targets[i] < targets[j])
-                            {
-                                temp = i;
-                            }
-                            else
-                            {
-                                temp = j;
-                            }
-                        }
+                        temp = i;
                     }
                 }
             }
@@ -115,12 +105,15 @@ public class Aiming : MonoBehaviour
         }
         if (Target != null)
         {
-            // An inactive target keeps the lock but shows no marker; the marker is not hidden in
-            // that case.
+            // An inactive target keeps the lock but shows no marker.
             if (Target.activeSelf)
             {
                 GameUI.instance.AimingTip.gameObject.SetActive(true);
                 GameUI.instance.updateAimingCar(Target.transform.position);
+            }
+            else
+            {
+                GameUI.instance.AimingTip.gameObject.SetActive(false);
             }
         }
         else

@@ -55,11 +55,9 @@ public class GameProp : MonoBehaviour
         if (effectParent == null)
         {
             effectParent = curTrans.Find("Effect");
-            // bombEffect is only looked up here, so an Inspector-set effectParent leaves it null
-            // and Bomb would fail.
-            bombEffect = effectParent.GetComponentInChildren<ParticleSystem>();
             effectParent.gameObject.SetActive(false);
         }
+        bombEffect = effectParent.GetComponentInChildren<ParticleSystem>(true);
 
         getsound = PropManager.Instance.createSoundSource(transform);
 

@@ -56,8 +56,8 @@ public class MagnetProp : MonoBehaviour
     {
         if (target != null)
         {
-            // The field is set from the argument; the lines below only change the local parameter,
-            // which feeds the beam end point.
+            // The field is set from the argument; the beam ends at the aimed car, or at the
+            // target given when nothing is aimed at.
             this.target = target;
             lr.SetPosition(0, main.position);
             if (main.Find("Self/rc/PropRsy/PropRsy").GetComponent<Aiming>().Target != null)
@@ -66,9 +66,8 @@ public class MagnetProp : MonoBehaviour
             }
             else
             {
-                target = null;
+                target = this.target;
             }
-            // When the lock is empty this reads position from null and throws.
             lr.SetPosition(1, target.position);
         }
         else

@@ -194,10 +194,8 @@ public class PropManager : MonoBehaviour {
             }
             Vector3 dir = result.trans.position - from.trans.position;
 
-            // Threshold is 1 - sin(angle/2), not cos(angle/2): for 30 degrees the dot must exceed
-            // about 0.741, roughly a 42 degree half-cone; at 0 the dot must exceed 1 and nothing
-            // matches.
-            if (Vector3.Dot(from.trans.forward, dir.normalized) > (1 - Mathf.Sin(angel * 0.5f * Mathf.Deg2Rad)))
+            // Inside the cone when the angle to the forward axis is under half the given angle.
+            if (Vector3.Dot(from.trans.forward, dir.normalized) > Mathf.Cos(angel * 0.5f * Mathf.Deg2Rad))
             {
                 // dis of 0 means no candidate yet, so the first match in the cone is taken as-is.
                 if (dis <= 0)

@@ -57,13 +57,13 @@ public class PropOfCar : MonoBehaviour {
     void Start () {
         bombSound = AudioPlayer.instance.createSoundSource(trans, 5, 1, bombClip);
         rocketSound = AudioPlayer.instance.createSoundSource(trans, 5, 1, rocketClip);
-
+        SetPropPrefabs();
     }
 
     private void SetPropPrefabs()
     {
-        // Fixed at five slots; more than five manager prefabs would overflow this array.
-        propPrefabs = new GameObject[5];
+        // One model for each of the manager's prefabs.
+        propPrefabs = new GameObject[PropManager.Instance.propPrefabs.Length];
 
         for (int i = PropManager.Instance.propPrefabs.Length - 1; i >= 0; i--)
         {
@@ -100,9 +100,9 @@ public class PropOfCar : MonoBehaviour {
         if (prop != null)
             return;
         prop = PropManager.Instance.GetPropByType(type);
-        ResetProp(type);
-        // Random indexes the sprite table by its own enum value, not by the prop actually drawn.
-        inputProp.ChangeSprite(XGlobal.instance.propImgs[(int)type]);
+        // Model and sprite of the prop drawn, which Random resolves to a concrete one.
+        ResetProp(prop.type);
+        inputProp.ChangeSprite(XGlobal.instance.propImgs[(int)prop.type]);
     }
 
     /**
@@ -294,9 +294,8 @@ public class PropOfCar : MonoBehaviour {
             {
                 transform.forward = temp.normalized;
             }
-            // Steering toward the target only happens when the ray is unobstructed; the mask
-            // passed is a layer index, not a bit mask.
-            if (!Physics.Raycast(trans.position, temp.normalized, temp.magnitude + 1 , LayerMask.NameToLayer("Road")))
+            // Steering toward the target only happens when no road lies between the cars.
+            if (!Physics.Raycast(trans.position, temp.normalized, temp.magnitude + 1 , 1 << LayerMask.NameToLayer("Road")))
             {
                 trans.forward = Vector3.RotateTowards(trans.forward, temp.normalized, 0.1f, 5);
             }

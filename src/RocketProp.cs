@@ -157,7 +157,11 @@ public class RocketProp : MonoBehaviour {
 
     private void OnTriggerEnter(Collider other)
     {
-
+        // An ended rocket (exploding or gone) ends no more.
+        if (!active)
+        {
+            return;
+        }
         if (other.name == "dazhuo" || other.name == "InterrogationMark Gold")
         {
             return;
@@ -165,9 +169,8 @@ public class RocketProp : MonoBehaviour {
 
         if (target != null)
         {
-            // With a target, only vehicle colliders other than Meshes stop the rocket; assumes the
-            // collider has a grandparent.
-            if (other.name == "Meshes" || !other.transform.parent.parent.CompareTag("Vehicle"))
+            // With a target, only vehicle colliders other than Meshes stop the rocket.
+            if (other.name == "Meshes" || other.transform.parent == null || other.transform.parent.parent == null || !other.transform.parent.parent.CompareTag("Vehicle"))
             {
                 return;
             }

@@ -111,8 +111,7 @@ public class TablePropTrigger : MonoBehaviour {
             {
                 curItem = 4;
             }
-            // GetItemId replaces the value set from proptype just above. The box type still
-            // matters in GetProp, because its proptype checks come before curItem.
+            // GetItemId replaces the value set from proptype just above.
             curItem = GetItemId(other.transform.parent.parent.GetComponent<XCarController>());
             GettingProp();
         }
@@ -122,25 +121,25 @@ public class TablePropTrigger : MonoBehaviour {
             // GetItProp blocks this AI car for 2 seconds so it can't collect again straight away.
             if (!other.transform.parent.parent.GetComponent<XAICar>().GetItProp)
             {
-                // GetItemId is random and is called again in each branch, so ids 3 and 1 can be
-                // reached less often than a single draw would give.
-                if (GetItemId(other.transform.parent.parent.GetComponent<XCarController>()) == 2)
+                // One draw decides the item.
+                int aiItem = GetItemId(other.transform.parent.parent.GetComponent<XCarController>());
+                if (aiItem == 2)
                 {
                     AIDynamite(other);
                 }
-                else if (GetItemId(other.transform.parent.parent.GetComponent<XCarController>()) == 4)
+                else if (aiItem == 4)
                 {
                     AIboom(other);
                 }
-                else if (GetItemId(other.transform.parent.parent.GetComponent<XCarController>()) == 0)
+                else if (aiItem == 0)
                 {
                     SpeeUpbyItemEnter(other.transform.parent.parent.GetComponent<XCarController>());
                 }
-                else if (GetItemId(other.transform.parent.parent.GetComponent<XCarController>()) == 3)
+                else if (aiItem == 3)
                 {
                     AIautoRocket(other);
                 }
-                else if (GetItemId(other.transform.parent.parent.GetComponent<XCarController>()) == 1)
+                else if (aiItem == 1)
                 {
                     AIautoMagnet(other);
                 }
@@ -171,31 +170,30 @@ public class TablePropTrigger : MonoBehaviour {
     }
 
     /// <summary>
-    /// Box type is checked before curItem. A Magnet box always gives the Magnet button, whatever
-    /// curItem was rolled.
+    /// Enables the button of curItem, the item the reveal panel showed.
     /// </summary>
     private void GetProp()
     {
-        if (proptype == TablePropType.Magnet || curItem == 1)
+        if (curItem == 1)
         {
 
             GameUI.instance.transform.Find("BaseUI/PropBtn/Magnet").gameObject.SetActive(true);
             RaceScene.instance.playerCarEngine.transform.transform.GetComponent<PropOfCar>().SetAimState(false);
         }
-        else if (proptype == TablePropType.Rocket || curItem == 3)
+        else if (curItem == 3)
         {
             GameUI.instance.transform.Find("BaseUI/PropBtn/Rocket").gameObject.SetActive(true);
             RaceScene.instance.playerCarEngine.transform.transform.GetComponent<PropOfCar>().SetAimState(false);
         }
-        else if (proptype == TablePropType.SpeedUp || curItem == 0)
+        else if (curItem == 0)
         {
             GameUI.instance.transform.Find("BaseUI/PropBtn/SpeedUp").gameObject.SetActive(true);
         }
-        else if (proptype == TablePropType.Dynamite || curItem == 2)
+        else if (curItem == 2)
         {
             GameUI.instance.transform.Find("BaseUI/PropBtn/Dynamite").gameObject.SetActive(true);
         }
-        else if (proptype == TablePropType.Bomb || curItem == 4)
+        else if (curItem == 4)
         {
             GameUI.instance.transform.Find("BaseUI/PropBtn/Bomb").gameObject.SetActive(true);
         }

@@ -1930,11 +1930,10 @@ public class XCarController : MonoBehaviour
 
     public void resetProperty(float maxSpeedKPH, float maxAcc, float maxSteerAngle)
     {
-        // Converts km/h to m/s. steerAngleMaxLimit is overwritten by steering() on the next
-        // steered step, because that uses maxSteerAngle.
+        // Converts km/h to m/s. steering() takes its limit from maxSteerAngle, so it is set too.
         originTopSpeed_ = maxSpeedKPH * (1f / 3.6f);
         maxAcceleration = maxAcc;
-        steerAngleMaxLimit = maxSteerAngle;
+        steerAngleMaxLimit = this.maxSteerAngle = maxSteerAngle;
     }
 
     public void resetFLFlashState(bool flash)

@@ -188,6 +188,18 @@ public class DriveTests
 	}
 
 	[Fact]
+	public void ASteerAngleSetByResetPropertyLimitsTheSteering ()
+	{
+		Sim.StartRace ();
+		XCarController p = Sim.Player;
+		Assert.True (Sim.RunUntil (() => Sim.Showing ("BaseUI/Control-Touch"), 2));
+		p.resetProperty (p.topSpeedKPH, p.maxAcceleration, 0);
+		Engine.PointerDown (Btn ("BtnR"));
+		Engine.Run (0.5f);
+		Assert.True (Vector3.Angle (Vector3.forward, p.trans.forward) < 0.5f, "the car turns");
+	}
+
+	[Fact]
 	public void BrakingCancelsTheBoostAtOnce ()
 	{
 		Sim.StartRace ();

@@ -71,23 +71,29 @@ public class ItemTests
 	[Theory]
 	[InlineData (0, 8, 4, "Magnet SpeedUp")]	// last through the Bomb box: rank 4 draws Magnet or SpeedUp, never the box's Bomb
 	[InlineData (3, 8, 1, "Rocket")]			// Rocket_set: the Bomb box gives Rocket
-	[InlineData (3, -4, 1, "Magnet")]			// but a Magnet box still gives Magnet: GetProp checks the box type first
+	[InlineData (3, -4, 1, "Rocket")]			// a Magnet box too: the button is the item drawn, as the reveal shows
 	public void TheItemFollowsTheRankOrTheRacesFixedItem (int race, float boxX, int rank, string allowed)
 	{
 		StartInLane (race, boxX, rank == 1);
 		Assert.True (Sim.RunUntil (() => Sim.Showing ("UI_PropGet"), 8), "the box is never reached");
 		Assert.Equal (rank, Sim.Player.rankIdx);
+		Sprite revealed = Sim.Ui ("UI_PropGet/Plane/Getitem").GetComponent<UnityEngine.UI.Image> ().sprite;
 		Assert.True (Sim.RunUntil (() => Buttons () != "", 1.1f));
 		Assert.True (allowed.Split (' ').Contains (Buttons ()), Buttons ());
+		Assert.Same (XGlobal.instance.propImgs [(int)System.Enum.Parse<PropType> (Buttons ())], revealed);
 	}
 
 	[Fact]
 	public void TheRocketFliesToTheLockedCarAheadAndFlipsIt ()
 	{
-		StartInLane (0, 4, true);
+		StartInLane (3, 4, true);
 		Assert.True (Sim.RunUntil (() => Sim.Showing ("BaseUI/PropBtn/Rocket"), 6));
 		XCarController target = RaceScene.instance.aiCarList [0], player = Sim.Player;
-		Place (target, player.trans.position + player.trans.forward * 50, player.currentSpeed, player.trans.forward);
+		// three cars ahead in the cone: the nearest is locked
+		float[] ahead = { 50, 70, 60 };
+		for (int i = 0; i < 3; i++) {
+			Place (RaceScene.instance.aiCarList [i], player.trans.position + player.trans.forward * ahead [i], player.currentSpeed, player.trans.forward);
+		}
 		Assert.True (Sim.RunUntil (() => Sim.Showing ("BaseUI/AimingTip"), 0.2f), "no lock on the car ahead");
 		Assert.Equal (target.gameObject, player.trans.Find ("Self/rc/PropRsy/PropRsy").GetComponent<Aiming> ().Target);
 
@@ -101,7 +107,7 @@ public class ItemTests
 	[Fact]
 	public void WithNobodyAheadTheRocketFliesOnAndEndsAfterFourSeconds ()
 	{
-		StartInLane (0, 4, true);
+		StartInLane (3, 4, true);
 		Assert.True (Sim.RunUntil (() => Sim.Showing ("BaseUI/PropBtn/Rocket"), 6));
 		// fired past the first corner straight on north, the rocket's flight leaves the road before
 		// it dips (on the road it would end on hitting it)
@@ -135,10 +141,13 @@ public class ItemTests
 		Assert.False (rocket.StopAim);	// aiming from 2 s, riding over its owner
 		Assert.Equal (6, rocket.transform.position.y - owner.trans.position.y, 1);
 
-		// the player's car keeps 35 m ahead of the owner, in the cone, until the launch at 5 s; then it
-		// stops 12 m ahead (the rocket flies 10 m a step: whether a step meets a car depends on the distance)
+		// the player's car keeps 35 m ahead of the owner, in the cone, and another AI car 45 m, until the
+		// launch at 5 s: the nearest, the player, is the target; then it stops 12 m ahead (the rocket
+		// flies 10 m a step: whether a step meets a car depends on the distance)
+		XCarController other = RaceScene.instance.aiCarList.First (c => c != owner && c != RaceScene.instance.aiCarList [0]);
 		Assert.True (Sim.RunUntil (() => {
 			Place (player, owner.trans.position + owner.trans.forward * 35, owner.currentSpeed, owner.trans.forward);
+			Place (other, owner.trans.position + owner.trans.forward * 45, owner.currentSpeed, owner.trans.forward);
 			return rocket.NowFire;
 		}, 3), "the rocket is never launched");
 		Assert.False (owner.GetComponent<XAICar> ().InProp);
@@ -154,17 +163,16 @@ public class ItemTests
 		Assert.DoesNotContain ("[audio] sfx_rocket_blast", Sim.Log);	// once exploded it flies and blasts no more
 	}
 
-	[Fact]
-	public void AiDynamiteSpinsTheCarsInRangeAndShowsThePlayersGanDianEffect ()
+	// AI car 0 drives through the middle box in 3rd place, the engine's draws seeded each frame until
+	// it takes the box with the first seed whose first ten Random.Range (0, 10) draws suit
+	static void ThirdThroughTheMiddleBox (System.Func<int[], bool> suit)
 	{
 		Sim.StartRace ();
 		XCarController owner = RaceScene.instance.aiCarList [0], far = RaceScene.instance.aiCarList [1], player = Sim.Player;
-		// a 3rd-placed AI car gets Dynamite from a box when RandomIdx keeps its first choice twice
-		// (a draw over 3): the draws are seeded so, each frame until it takes the box
 		int seed = 0;
 		do {
 			Random.InitState (++seed);
-		} while (Random.Range (0, 10) <= 3 || Random.Range (0, 10) <= 3);
+		} while (!suit (Enumerable.Range (0, 10).Select (i => Random.Range (0, 10)).ToArray ()));
 		float z = 60;
 		Assert.True (Sim.RunUntil (() => {
 			Random.InitState (seed);
@@ -175,6 +183,26 @@ public class ItemTests
 			return owner.GetComponent<XAICar> ().GetItProp;
 		}, 4), "the AI car never takes the box");
 		Assert.Equal (3, owner.rankIdx);
+	}
+
+	[Fact]
+	public void AnAiCarThroughABoxUsesTheItemOfItsOneDraw ()
+	{
+		// in 3rd place the draw is Rocket when its second Range is 3 or less; draws made again for
+		// each item (the 5th to 8th Range) would give neither SpeedUp nor Rocket
+		ThirdThroughTheMiddleBox (d => d [1] <= 3 && (d [4] > 3 || d [5] <= 3) && d [7] > 3);
+		AIAutoAiming rocket = Object.FindObjectOfType<AIAutoAiming> ();
+		Assert.NotNull (rocket);
+		Assert.Same (RaceScene.instance.aiCarList [0].trans, rocket.MainSelfCar);
+	}
+
+	[Fact]
+	public void AiDynamiteSpinsTheCarsInRangeAndShowsThePlayersGanDianEffect ()
+	{
+		// a 3rd-placed AI car gets Dynamite from a box when RandomIdx keeps its first choice twice
+		// (a draw over 3)
+		ThirdThroughTheMiddleBox (d => d [0] > 3 && d [1] > 3);
+		XCarController owner = RaceScene.instance.aiCarList [0], far = RaceScene.instance.aiCarList [1], player = Sim.Player;
 		GameObject vfx = owner.trans.Find ("Self/rc/Dynamite Red_vfx").gameObject;
 		Assert.True (Sim.RunUntil (() => {
 			Place (owner, new Vector3 (0, 0, 60), 0);
@@ -193,9 +221,10 @@ public class ItemTests
 	public void GamePropAndPropManagerCallsWorkOnTheScene ()
 	{
 		Sim.Load ("Race");
-		Engine.Step ();
 		Transform box = Engine.Find ("Track/PropBoxes").transform.GetChild (3);
 		GameProp prop = box.GetComponent<GameProp> ();
+		prop.effectParent = box.Find ("Effect");	// as set in the Inspector, before Start
+		Engine.Step ();
 		Assert.Equal (box.position, prop.originPos);
 		prop.Disappear ();
 		Assert.False (box.Find ("Meshes").gameObject.activeSelf);
@@ -224,6 +253,10 @@ public class ItemTests
 		Assert.False (pm.isFront (ahead.trans, player.trans));
 		Assert.Same (ahead, pm.GetFrontCar (player, 30));
 		Assert.Null (pm.GetFrontCar (player, 0));
+		// a car 20° off the player's heading is in a 60° cone, not in a 30° one
+		ahead.trans.position = player.trans.position + Quaternion.Euler (0, 20, 0) * player.trans.forward * 10;
+		Assert.Null (pm.GetFrontCar (player, 30));
+		Assert.Same (ahead, pm.GetFrontCar (player, 60));
 		Assert.Null (pm.GetFrontCar (ahead, 30));
 	}
 }
