@@ -163,9 +163,9 @@ public class ItemTests
 		Assert.DoesNotContain ("[audio] sfx_rocket_blast", Sim.Log);	// once exploded it flies and blasts no more
 	}
 
-	// AI car 0 drives through the middle box in 3rd place (2nd with car 1 behind it), the engine's draws
-	// seeded each frame until it takes the box with the first seed whose first ten Random.Range (0, 10) draws suit
-	static void ThroughTheMiddleBox (System.Func<int[], bool> suit, float farZ = 90)
+	// AI car 0 drives through the middle box in 3rd place (2nd: car 1 behind it, not ahead), the engine's
+	// draws seeded each frame until it takes the box with the first seed whose first ten Random.Range (0, 10) draws suit
+	static void ThroughTheMiddleBox (int rank, System.Func<int[], bool> suit)
 	{
 		Sim.StartRace ();
 		XCarController owner = RaceScene.instance.aiCarList [0], far = RaceScene.instance.aiCarList [1], player = Sim.Player;
@@ -178,11 +178,11 @@ public class ItemTests
 			Random.InitState (seed);
 			Place (owner, new Vector3 (0, 0, z += 0.2f), 10);
 			Place (player, new Vector3 (4, 0, 80), 0);
-			Place (far, new Vector3 (-8, 0, farZ), 0);
+			Place (far, new Vector3 (-8, 0, rank == 3 ? 90 : 30), 0);
 			Place (RaceScene.instance.aiCarList [2], new Vector3 (8, 0, 40), 0);
 			return owner.GetComponent<XAICar> ().GetItProp;
 		}, 4), "the AI car never takes the box");
-		Assert.Equal (farZ > 60 ? 3 : 2, owner.rankIdx);
+		Assert.Equal (rank, owner.rankIdx);
 	}
 
 	[Fact]
@@ -190,7 +190,7 @@ public class ItemTests
 	{
 		// in 3rd place the draw is Rocket when its second Range is 3 or less; draws made again for
 		// each item (the 5th to 8th Range) would give neither SpeedUp nor Rocket
-		ThroughTheMiddleBox (d => d [1] <= 3 && (d [4] > 3 || d [5] <= 3) && d [7] > 3);
+		ThroughTheMiddleBox (3, d => d [1] <= 3 && (d [4] > 3 || d [5] <= 3) && d [7] > 3);
 		AIAutoAiming rocket = Object.FindObjectOfType<AIAutoAiming> ();
 		Assert.NotNull (rocket);
 		Assert.Same (RaceScene.instance.aiCarList [0].trans, rocket.MainSelfCar);
@@ -200,7 +200,7 @@ public class ItemTests
 	public void TheAiMagnetPullsItsOwnerToTheNearestCarInTheConeAndFlipsIt ()
 	{
 		// in 2nd place the draw is Magnet when its second Range is 3 or less
-		ThroughTheMiddleBox (d => d [1] <= 3, 30);
+		ThroughTheMiddleBox (2, d => d [1] <= 3);
 		XCarController owner = RaceScene.instance.aiCarList [0], other = RaceScene.instance.aiCarList [1], player = Sim.Player;
 		AIautoAimingMagnet magnet = Object.FindObjectOfType<AIautoAimingMagnet> ();
 		Assert.Same (owner.trans, magnet.MainSelfCar);
@@ -219,7 +219,7 @@ public class ItemTests
 	{
 		// a 3rd-placed AI car gets Dynamite from a box when RandomIdx keeps its first choice twice
 		// (a draw over 3)
-		ThroughTheMiddleBox (d => d [0] > 3 && d [1] > 3);
+		ThroughTheMiddleBox (3, d => d [0] > 3 && d [1] > 3);
 		XCarController owner = RaceScene.instance.aiCarList [0], far = RaceScene.instance.aiCarList [1], player = Sim.Player;
 		GameObject vfx = owner.trans.Find ("Self/rc/Dynamite Red_vfx").gameObject;
 		Assert.True (Sim.RunUntil (() => {
