@@ -127,7 +127,7 @@ public class GameUI : MonoBehaviour , MsgMediator
 						
 						canvasTrans = trans.GetComponent<RectTransform> ();
 						
-						uiCamTrans = Instantiate (Resources.Load<Transform> ("GameCamera"))as Transform;
+						uiCamTrans = Instantiate (Resources.Load<Transform> ("GameCamera"));
 						Canvas canvas = canvasTrans.GetComponent<Canvas> ();
 						if (canvas.worldCamera != null) {
 								canvas.worldCamera.gameObject.SetActive (false);
@@ -182,12 +182,12 @@ public class GameUI : MonoBehaviour , MsgMediator
 				case "BtnControl":
 						if(!GuideItem.forceGuiding)
 						{
-							int _temp;
-							 if((int)LocalDB.controlMode == (int)LocalDB.ControlMode.Tilt)
-								_temp = (int)LocalDB.ControlMode.Touch;
+							LocalDB.ControlMode _mode;
+							 if(LocalDB.controlMode == LocalDB.ControlMode.Tilt)
+								_mode = LocalDB.ControlMode.Touch;
 							else
-								_temp = (int)LocalDB.ControlMode.Tilt;
-							LocalDB.updateControlMode ((LocalDB.ControlMode)_temp);
+								_mode = LocalDB.ControlMode.Tilt;
+							LocalDB.updateControlMode (_mode);
 							updateCarCtrl();
 						}
 						break;
@@ -718,7 +718,7 @@ public class GameUI : MonoBehaviour , MsgMediator
 				guideHandR.gameObject.SetActive(false);
 				return;
 			}
-			if((int)LocalDB.controlMode == (int)LocalDB.ControlMode.Touch) {
+			if(LocalDB.controlMode == LocalDB.ControlMode.Touch) {
 				resetGuideBtn(false);
 
 				guideHandL.gameObject.SetActive(true);
@@ -894,7 +894,7 @@ public class GameUI : MonoBehaviour , MsgMediator
 
 			if(GuideItem.curGuideType == GuideItem.GuideType.SelectControl) return;
 			
-			if((int)LocalDB.controlMode == (int)LocalDB.ControlMode.Touch) {
+			if(LocalDB.controlMode == LocalDB.ControlMode.Touch) {
 				switch(GuideItem.curGuideType) {
 					case GuideItem.GuideType.Drift:
 						resetGuideBtn(true);
@@ -960,7 +960,7 @@ public class GameUI : MonoBehaviour , MsgMediator
 		public void resetGuideBtn (bool show)
 		{
 				Button _temp = null;
-				if ((int)LocalDB.controlMode == (int)LocalDB.ControlMode.Touch) {
+				if (LocalDB.controlMode == LocalDB.ControlMode.Touch) {
 						for (int i = ctrlTouch.childCount - 1; i >= 0; --i) {
 								_temp = ctrlTouch.GetChild (i).GetComponent<Button> ();
 								if (_temp != null)
@@ -1119,7 +1119,7 @@ public class GameUI : MonoBehaviour , MsgMediator
 		
 		public void updateCarCtrl ()
 		{
-				if ((int)LocalDB.controlMode == (int)LocalDB.ControlMode.Touch) {
+				if (LocalDB.controlMode == LocalDB.ControlMode.Touch) {
 						ctrlTouch.gameObject.SetActive (true);
 						ctrlTilt.gameObject.SetActive (false);
 						if (RaceScene.instance.playerCarEngine != null) {

@@ -67,7 +67,7 @@ public class PropOfCar : MonoBehaviour {
 
         for (int i = PropManager.Instance.propPrefabs.Length - 1; i >= 0; i--)
         {
-            propPrefabs[i] = Instantiate(PropManager.Instance.propPrefabs[i], m_PropTrans.position, Quaternion.identity) as GameObject;
+            propPrefabs[i] = Instantiate(PropManager.Instance.propPrefabs[i], m_PropTrans.position, Quaternion.identity);
             propPrefabs[i].transform.parent = m_PropTrans;
             propPrefabs[i].SetActive(false);
         }
@@ -135,7 +135,7 @@ public class PropOfCar : MonoBehaviour {
                 break;
             case PropType.Rocket:
                 SetAimState(true);
-                GameObject go = Instantiate(PropManager.Instance.Rocket, rocketSpawnLocalPos.position, Quaternion.identity) as GameObject;
+                GameObject go = Instantiate(PropManager.Instance.Rocket, rocketSpawnLocalPos.position, Quaternion.identity);
                 // Launched along the camera rotation pitched up by 15 degrees.
                 go.transform.rotation = XCarCamera.instance.gameObject.transform.rotation * Quaternion.Euler(-15, 0, 0);
                 if (trans.Find("Self/rc/PropRsy/PropRsy").GetComponent<Aiming>().Target != null)

@@ -69,7 +69,7 @@ public class RaceScene : MonoBehaviour
 		Quaternion rot = road.getRotationOnSpline (0);
 		Vector3 pos = road.pathNodes [0].position - rot * Vector3.forward * (gridRowSpace * (slot / 2 + 1))
 			+ rot * Vector3.right * (slot % 2 == 0 ? -gridSideSpace : gridSideSpace) + Vector3.up * 0.5f;
-		XCarController car = ((GameObject)Instantiate (prefab, pos, rot)).GetComponent<XCarController> ();
+		XCarController car = Instantiate (prefab, pos, rot).GetComponent<XCarController> ();
 		car.curTargetIdx = 0;
 		return car;
 	}

@@ -204,7 +204,7 @@ public class TablePropTrigger : MonoBehaviour {
     /// </summary>
     IEnumerator ShowProp(GameObject item)
     {
-        GameObject go = Instantiate(item, RaceScene.instance.playerCarEngine.trans.position + new Vector3(0, 3, 0), Quaternion.identity) as GameObject;
+        GameObject go = Instantiate(item, RaceScene.instance.playerCarEngine.trans.position + new Vector3(0, 3, 0), Quaternion.identity);
         go.transform.parent = RaceScene.instance.playerCarEngine.trans;
         int times = 2;
         for (int i = 0; i < times; i++)
@@ -301,7 +301,7 @@ public class TablePropTrigger : MonoBehaviour {
         if (!other.transform.parent.parent.GetComponent<XAICar>().InProp)
         {
             other.transform.parent.parent.GetComponent<XAICar>().InProp = true;
-            GameObject go = Instantiate(PropManager.Instance.AutoAimRocket, other.transform.parent.parent.Find("Self/rc/PropRsy/PropRsy").position, Quaternion.identity) as GameObject;
+            GameObject go = Instantiate(PropManager.Instance.AutoAimRocket, other.transform.parent.parent.Find("Self/rc/PropRsy/PropRsy").position, Quaternion.identity);
             go.GetComponent<AIAutoAiming>().MainSelfCar = other.transform.parent.parent;
         }
     }
@@ -311,7 +311,7 @@ public class TablePropTrigger : MonoBehaviour {
         if (!other.transform.parent.parent.GetComponent<XAICar>().InProp)
         {
             other.transform.parent.parent.GetComponent<XAICar>().InProp = true;
-            GameObject go = (GameObject)Instantiate(PropManager.Instance.AutoAimMagnet);
+            GameObject go = Instantiate(PropManager.Instance.AutoAimMagnet);
             go.GetComponent<AIautoAimingMagnet>().MainSelfCar = other.transform.parent.parent;
         }
     }

@@ -7,7 +7,7 @@ namespace XUtils
 		// A clone under parent at localPos, keeping the prefab's local rotation and scale.
 		public static GameObject Instantiate (GameObject prefab, Transform parent, Vector3 localPos)
 		{
-			GameObject go = (GameObject)Object.Instantiate (prefab);
+			GameObject go = Object.Instantiate (prefab);
 			Transform t = go.transform;
 			t.SetParent (parent, false);
 			t.localPosition = localPos;
@@ -18,7 +18,7 @@ namespace XUtils
 
 		public static GameObject instantiateUI (GameObject prefab, Transform parent)
 		{
-			GameObject go = (GameObject)Object.Instantiate (prefab);
+			GameObject go = Object.Instantiate (prefab);
 			Transform t = go.transform;
 			t.SetParent (parent, false);
 			t.localPosition = Vector3.zero;
