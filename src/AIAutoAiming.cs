@@ -83,8 +83,8 @@ public class AIAutoAiming : MonoBehaviour
         {
             // While aiming, the rocket sits 6 units above its owner and tilts 15 degrees up, so
             // the cone in JudgeAutoAim is measured from here.
-            gameObject.transform.position = MainSelfCar.position + new Vector3(0, 6f, 0);
-            gameObject.transform.rotation = MainSelfCar.rotation * Quaternion.Euler(-15f, 0f, 0f);
+            transform.position = MainSelfCar.position + new Vector3(0, 6f, 0);
+            transform.rotation = MainSelfCar.rotation * Quaternion.Euler(-15f, 0f, 0f);
 
             for (int i = 0; i < Racers; i++)
             {
@@ -95,7 +95,7 @@ public class AIAutoAiming : MonoBehaviour
                     JudgeAutoAim(transform, RaceScene.instance.aiCarList[i].transform, i);
                 }
             }
-            JudgeAutoAim(transform, RaceScene.instance.playerCarEngine.gameObject.transform, Racers);
+            JudgeAutoAim(transform, RaceScene.instance.playerCarEngine.transform, Racers);
 
             if (targets.Count > 0)
             {
@@ -191,8 +191,7 @@ public class AIAutoAiming : MonoBehaviour
                 }, 0.5f, gameObject);
             }
 
-            Vector3 forward = transform.forward;
-            transform.position += forward * speed * 2 * Time.deltaTime;
+            transform.position += transform.forward * speed * 2 * Time.deltaTime;
             return;
         }
         else

@@ -65,10 +65,10 @@ public class AIautoAimingMagnet : MonoBehaviour
 
         if (!NowFire)
         {
-            gameObject.transform.position = MainSelfCar.position + new Vector3(0, 6f, 0);
+            transform.position = MainSelfCar.position + new Vector3(0, 6f, 0);
             // Unlike the rocket there is no upward tilt; the cone follows the owner's heading
             // exactly.
-            gameObject.transform.rotation = MainSelfCar.rotation;
+            transform.rotation = MainSelfCar.rotation;
 
             for (int i = 0; i < Racers; i++)
             {
@@ -77,7 +77,7 @@ public class AIautoAimingMagnet : MonoBehaviour
                     JudgeAutoAim(transform, RaceScene.instance.aiCarList[i].transform, i);
                 }
             }
-            JudgeAutoAim(transform, RaceScene.instance.playerCarEngine.gameObject.transform, Racers);
+            JudgeAutoAim(transform, RaceScene.instance.playerCarEngine.transform, Racers);
 
             if (targets.Count > 0)
             {
@@ -148,8 +148,7 @@ public class AIautoAimingMagnet : MonoBehaviour
     {
         if (Target == null)
         {
-            Vector3 forward = transform.forward;
-            transform.position += forward * speed * Time.deltaTime;
+            transform.position += transform.forward * speed * Time.deltaTime;
             return;
         }
         transform.position += transform.forward * speed * Time.deltaTime;
@@ -257,10 +256,10 @@ public class AIautoAimingMagnet : MonoBehaviour
             }
             lr.SetPosition(0, MainSelfCar.position + new Vector3(0, 1, 0));
             lr1.SetPosition(0, MainSelfCar.position + new Vector3(0, 1, 0));
-            MainSelfCar.Find("Self/rc/Magnet Red_vfx/Glow01").transform.position = MainSelfCar.position + new Vector3(0, 1, 0);
+            MainSelfCar.Find("Self/rc/Magnet Red_vfx/Glow01").position = MainSelfCar.position + new Vector3(0, 1, 0);
             lr.SetPosition(1, Target.transform.position + new Vector3(0, 1, 0));
             lr1.SetPosition(1, Target.transform.position + new Vector3(0, 1, 0));
-            MainSelfCar.Find("Self/rc/Magnet Red_vfx/Glow02").transform.position = Target.transform.position + new Vector3(0, 1, 0);
+            MainSelfCar.Find("Self/rc/Magnet Red_vfx/Glow02").position = Target.transform.position + new Vector3(0, 1, 0);
 
             // Subtracted every frame with no floor here, so the target keeps losing speed for as
             // long as the pull lasts.
@@ -314,11 +313,11 @@ public class AIautoAimingMagnet : MonoBehaviour
         {
             lr.SetPosition(0, MainSelfCar.position + new Vector3(0, 1, 0));
             lr1.SetPosition(0, MainSelfCar.position + new Vector3(0, 1, 0));
-            MainSelfCar.Find("Self/rc/Magnet Red_vfx/Glow01").transform.position = MainSelfCar.position + new Vector3(0, 1, 0);
+            MainSelfCar.Find("Self/rc/Magnet Red_vfx/Glow01").position = MainSelfCar.position + new Vector3(0, 1, 0);
             // Beam with no target points 100 units ahead of the owner and 3 units up.
             lr.SetPosition(1, MainSelfCar.position + 100 * MainSelfCar.forward + new Vector3(0, 3, 0));
             lr1.SetPosition(1, MainSelfCar.position + 100 * MainSelfCar.forward + new Vector3(0, 3, 0));
-            MainSelfCar.Find("Self/rc/Magnet Red_vfx/Glow02").transform.position = MainSelfCar.position + 100 * MainSelfCar.forward + new Vector3(0, 3, 0);
+            MainSelfCar.Find("Self/rc/Magnet Red_vfx/Glow02").position = MainSelfCar.position + 100 * MainSelfCar.forward + new Vector3(0, 3, 0);
 
             time += Time.deltaTime;
             yield return null;

@@ -1104,7 +1104,7 @@ public class GameUI : MonoBehaviour , MsgMediator
 		
 		public void showCompleteFx (Transform[] completeFx)
 		{
-				Transform _fxsParent = uiCamTrans.transform.Find ("FxPos");
+				Transform _fxsParent = uiCamTrans.Find ("FxPos");
 				if (_fxsParent == null) {
 						return;
 				}
@@ -1201,7 +1201,7 @@ public class GameUI : MonoBehaviour , MsgMediator
 
 		public void Btn_SpeedUp ()
 		{
-			SpeeUpbyItemEnter(RaceScene.instance.playerCarEngine.trans.GetComponent<XCarController>());
+			SpeeUpbyItemEnter(RaceScene.instance.playerCarEngine);
 			instance.transform.Find ("BaseUI/PropBtn/SpeedUp").gameObject.SetActive (false);
 		}
 
@@ -1218,11 +1218,9 @@ public class GameUI : MonoBehaviour , MsgMediator
 			int n = RaceScene.instance.rankedCarsTargetDis.Length - 1;
 		
 			for (int i = 0; i < n; i++) {
-				Vector3 v3 = RaceScene.instance.aiCarList [i].transform.position - RaceScene.instance.playerCarEngine.transform.position;
-				float temp = v3.sqrMagnitude;
-				if (temp < PropManager.Instance.DynamiteRedRange) {
-					RaceScene.instance.aiCarList [i].transform.GetComponent<XCarController> ().resetCar (true, 0.5f, 15, XcarAniState.XcarRotate);
-					RaceScene.instance.aiCarList [i].transform.GetComponent<XCarController> ().ShoWEtc ();
+				if ((RaceScene.instance.aiCarList [i].transform.position - RaceScene.instance.playerCarEngine.transform.position).sqrMagnitude < PropManager.Instance.DynamiteRedRange) {
+					RaceScene.instance.aiCarList [i].resetCar (true, 0.5f, 15, XcarAniState.XcarRotate);
+					RaceScene.instance.aiCarList [i].ShoWEtc ();
 				}
 			}
 		}

@@ -28,8 +28,7 @@ public class MagnetProp : MonoBehaviour
         }
         if (target == null)
         {
-            Vector3 forward = transform.forward;
-            transform.position += forward * speed * Time.deltaTime;
+            transform.position += transform.forward * speed * Time.deltaTime;
             return;
         }
         transform.position += transform.forward * speed * Time.deltaTime;

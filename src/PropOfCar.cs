@@ -137,7 +137,7 @@ public class PropOfCar : MonoBehaviour {
                 SetAimState(true);
                 GameObject go = Instantiate(PropManager.Instance.Rocket, rocketSpawnLocalPos.position, Quaternion.identity);
                 // Launched along the camera rotation pitched up by 15 degrees.
-                go.transform.rotation = XCarCamera.instance.gameObject.transform.rotation * Quaternion.Euler(-15, 0, 0);
+                go.transform.rotation = XCarCamera.instance.transform.rotation * Quaternion.Euler(-15, 0, 0);
                 if (trans.Find("Self/rc/PropRsy/PropRsy").GetComponent<Aiming>().Target != null)
                 {
                     target = trans.Find("Self/rc/PropRsy/PropRsy").GetComponent<Aiming>().Target.transform;
@@ -278,10 +278,10 @@ public class PropOfCar : MonoBehaviour {
 
             lr.SetPosition(0, trans.position + new Vector3(0, 1, 0));
             lr1.SetPosition(0, trans.position + new Vector3(0, 1, 0));
-            trans.Find("Self/rc/Magnet Red_vfx/Glow01").transform.position = trans.position + new Vector3(0, 1, 0);
+            trans.Find("Self/rc/Magnet Red_vfx/Glow01").position = trans.position + new Vector3(0, 1, 0);
             lr.SetPosition(1, target.position + new Vector3(0, 1, 0));
             lr1.SetPosition(1, target.position + new Vector3(0, 1, 0));
-            trans.Find("Self/rc/Magnet Red_vfx/Glow02").transform.position = target.position + new Vector3(0, 1, 0);
+            trans.Find("Self/rc/Magnet Red_vfx/Glow02").position = target.position + new Vector3(0, 1, 0);
             // Slows the target by a fixed amount each frame, so the total loss depends on frame
             // rate.
             target.GetComponent<XCarController>().currentSpeed -= PropManager.Instance.MagnetSpeedReduce;
@@ -334,10 +334,10 @@ public class PropOfCar : MonoBehaviour {
         {
             lr.SetPosition(0, trans.position + new Vector3(0, 1, 0));
             lr1.SetPosition(0, trans.position + new Vector3(0, 1, 0));
-            trans.Find("Self/rc/Magnet Red_vfx/Glow01").transform.position = trans.position + new Vector3(0, 1, 0);
+            trans.Find("Self/rc/Magnet Red_vfx/Glow01").position = trans.position + new Vector3(0, 1, 0);
             lr.SetPosition(1, trans.position + 100 * trans.forward + new Vector3(0, 3, 0));
             lr1.SetPosition(1, trans.position + 100 * trans.forward + new Vector3(0, 3, 0));
-            trans.Find("Self/rc/Magnet Red_vfx/Glow02").transform.position = trans.position + 100 * trans.forward + new Vector3(0, 3, 0);
+            trans.Find("Self/rc/Magnet Red_vfx/Glow02").position = trans.position + 100 * trans.forward + new Vector3(0, 3, 0);
 
             time += Time.deltaTime;
 
@@ -356,7 +356,7 @@ public class PropOfCar : MonoBehaviour {
         Gizmos.color = Color.yellow;
 
         // Cube side is the square root of DynamiteRedRange: 100 draws a 10 unit cube.
-        Gizmos.DrawWireCube(transform.position + new Vector3(0, 0, 0), new Vector3((float)System.Math.Sqrt(PropManager.Instance.DynamiteRedRange),
+        Gizmos.DrawWireCube(transform.position, new Vector3((float)System.Math.Sqrt(PropManager.Instance.DynamiteRedRange),
             (float)System.Math.Sqrt(PropManager.Instance.DynamiteRedRange),
             (float)System.Math.Sqrt(PropManager.Instance.DynamiteRedRange)));
     }

@@ -22,9 +22,8 @@ public class RocketProp : MonoBehaviour {
         }
         if (target == null)
         {
-            Vector3 frontGround = transform.forward;
             // Without a target the rocket flies at triple speed straight ahead.
-            transform.position += frontGround.normalized * 3 * speed * Time.deltaTime;
+            transform.position += transform.forward.normalized * 3 * speed * Time.deltaTime;
             return;
         }
         temp = target.position - transform.position;

@@ -178,12 +178,12 @@ public class TablePropTrigger : MonoBehaviour {
         {
 
             GameUI.instance.transform.Find("BaseUI/PropBtn/Magnet").gameObject.SetActive(true);
-            RaceScene.instance.playerCarEngine.transform.transform.GetComponent<PropOfCar>().SetAimState(false);
+            RaceScene.instance.playerCarEngine.GetComponent<PropOfCar>().SetAimState(false);
         }
         else if (curItem == 3)
         {
             GameUI.instance.transform.Find("BaseUI/PropBtn/Rocket").gameObject.SetActive(true);
-            RaceScene.instance.playerCarEngine.transform.transform.GetComponent<PropOfCar>().SetAimState(false);
+            RaceScene.instance.playerCarEngine.GetComponent<PropOfCar>().SetAimState(false);
         }
         else if (curItem == 0)
         {
@@ -273,8 +273,8 @@ public class TablePropTrigger : MonoBehaviour {
                  // radius. For example, a value of 100 covers 10 units.
                  if ((other.transform.parent.parent.position - RaceScene.instance.playerCarEngine.transform.position).sqrMagnitude < PropManager.Instance.DynamiteRedRange)
                  {
-                     RaceScene.instance.playerCarEngine.transform.GetComponent<XCarController>().resetCar(true, 0.5f, 15, XcarAniState.XcarRotate);
-                     RaceScene.instance.playerCarEngine.transform.GetComponent<XCarController>().ShoWEtc();
+                     RaceScene.instance.playerCarEngine.resetCar(true, 0.5f, 15, XcarAniState.XcarRotate);
+                     RaceScene.instance.playerCarEngine.ShoWEtc();
                  }
                  // Loops over rankedCarsTargetDis.Length - 1 entries of aiCarList. That is every
                  // car except one, which the player check above handles.
@@ -283,12 +283,10 @@ public class TablePropTrigger : MonoBehaviour {
                  {
                      if (RaceScene.instance.aiCarList[i].transform != other.transform.parent.parent)
                      {
-                         Vector3 newpos = RaceScene.instance.aiCarList[i].transform.position - other.transform.parent.parent.position;
-                         float sqrt = newpos.sqrMagnitude;
-                         if (sqrt < PropManager.Instance.DynamiteRedRange)
+                         if ((RaceScene.instance.aiCarList[i].transform.position - other.transform.parent.parent.position).sqrMagnitude < PropManager.Instance.DynamiteRedRange)
                          {
-                             RaceScene.instance.aiCarList[i].transform.GetComponent<XCarController>().resetCar(true, 0.5f, 15, XcarAniState.XcarRotate);
-                             RaceScene.instance.aiCarList[i].transform.GetComponent<XCarController>().ShoWEtc();
+                             RaceScene.instance.aiCarList[i].resetCar(true, 0.5f, 15, XcarAniState.XcarRotate);
+                             RaceScene.instance.aiCarList[i].ShoWEtc();
                          }
                      }
                  }
