@@ -21,7 +21,7 @@ public class AIAutoAiming : MonoBehaviour
 
     public bool StopAim = true;
 
-    private int LV = 0;
+    private int stepCount = 0;
     private int CurIdxAI = -1;
     private int OneIdx = -1;
     private bool firstStart = true;
@@ -61,13 +61,13 @@ public class AIAutoAiming : MonoBehaviour
     {
         // Halves the work: the body after this check runs only on odd counts, so aiming and flight
         // update every second physics step.
-        LV++;
-        if (LV % 2 == 0)
+        stepCount++;
+        if (stepCount % 2 == 0)
         {
             return;
         }
-        LV = 0;
-        int temp = 0;
+        stepCount = 0;
+        int nearest = 0;
         OneIdx = -1;
         if (StopAim)
         {
@@ -102,12 +102,12 @@ public class AIAutoAiming : MonoBehaviour
                 if (targets.Count > 1)
                 {
                     // The nearest candidate wins, the player slot Racers included.
-                    temp = OneIdx;
+                    nearest = OneIdx;
                     for (int i = 0; i <= Racers; i++)
                     {
-                        if (targets.ContainsKey(i) && targets[i] < targets[temp])
+                        if (targets.ContainsKey(i) && targets[i] < targets[nearest])
                         {
-                            temp = i;
+                            nearest = i;
                         }
                     }
                 }
@@ -115,22 +115,22 @@ public class AIAutoAiming : MonoBehaviour
                 {
                     // Exactly one candidate: OneIdx is the index JudgeAutoAim set last, which may
                     // be the player slot.
-                    temp = OneIdx;
+                    nearest = OneIdx;
                 }
 
                 // Target is only reassigned when the chosen index changes, keeping the same lock
                 // across frames.
-                if (CurIdxAI != temp)
+                if (CurIdxAI != nearest)
                 {
-                    if (temp != Racers)
+                    if (nearest != Racers)
                     {
-                        Target = RaceScene.instance.aiCarList[temp].gameObject;
+                        Target = RaceScene.instance.aiCarList[nearest].gameObject;
                     }
                     else
                     {
                         Target = RaceScene.instance.playerCarEngine.gameObject;
                     }
-                    CurIdxAI = temp;
+                    CurIdxAI = nearest;
                 }
             }
             else
@@ -159,11 +159,11 @@ public class AIAutoAiming : MonoBehaviour
 
     private void JudgeAutoAim(Transform self, Transform obj, int idx)
     {
-        Vector3 tempDis = obj.position - self.position;
-        float dis = tempDis.sqrMagnitude;
+        Vector3 toCar = obj.position - self.position;
+        float dis = toCar.sqrMagnitude;
         // Wider and longer than the player's lock: angle limit is AimAngle + 10 and the squared
         // range is AimDissqr / 5 + 500.
-        if (Vector3.Angle(self.forward, tempDis) < PropManager.Instance.AimAngle + 10 && dis < PropManager.Instance.AimDissqr / 5f + 500)
+        if (Vector3.Angle(self.forward, toCar) < PropManager.Instance.AimAngle + 10 && dis < PropManager.Instance.AimDissqr / 5f + 500)
         {
             targets.Add(idx, dis);
             OneIdx = idx;
@@ -204,10 +204,10 @@ public class AIAutoAiming : MonoBehaviour
             }
         }
 
-        Vector3 tempDis = Target.transform.position - transform.position;
+        Vector3 toTarget = Target.transform.position - transform.position;
         // Hit check before and after the move, so a fast step does not carry the rocket past the
         // target.
-        if (tempDis.sqrMagnitude < 10)
+        if (toTarget.sqrMagnitude < 10)
         {
             Target.GetComponent<XCarController>().resetCar(false, 0.5f, 15f, XcarAniState.XcarTurnOVer);
             OnEnd(false);
@@ -215,11 +215,11 @@ public class AIAutoAiming : MonoBehaviour
         }
 
         // Speed rises as it closes: 5x inside squared distance 1000, 2.5x inside 2000, 1x beyond.
-        if (tempDis.sqrMagnitude < 1000)
+        if (toTarget.sqrMagnitude < 1000)
         {
             transform.position += transform.forward * speed * Time.deltaTime * 5f;
         }
-        else if (tempDis.sqrMagnitude < 2000)
+        else if (toTarget.sqrMagnitude < 2000)
         {
             transform.position += transform.forward * speed * Time.deltaTime * 2.5f;
         }
@@ -228,24 +228,24 @@ public class AIAutoAiming : MonoBehaviour
             transform.position += transform.forward * speed * Time.deltaTime;
         }
 
-        tempDis = Target.transform.position - transform.position;
-        if (tempDis.sqrMagnitude < 2)
+        toTarget = Target.transform.position - transform.position;
+        if (toTarget.sqrMagnitude < 2)
         {
             Target.GetComponent<XCarController>().resetCar(false, 0.5f, 15f, XcarAniState.XcarTurnOVer);
             OnEnd(false);
             return;
         }
 
-        if (Vector3.Angle(transform.forward, tempDis) < PropManager.Instance.AimAngle)
+        if (Vector3.Angle(transform.forward, toTarget) < PropManager.Instance.AimAngle)
         {
-            transform.forward = tempDis.normalized;
+            transform.forward = toTarget.normalized;
         }
 
         // The last argument is a layer index passed where a layer mask is expected, so the ray
         // tests whatever layers that number's bits select.
-        if (!Physics.Raycast(transform.position, tempDis.normalized, tempDis.magnitude + 1, LayerMask.NameToLayer("Road")))
+        if (!Physics.Raycast(transform.position, toTarget.normalized, toTarget.magnitude + 1, LayerMask.NameToLayer("Road")))
         {
-            transform.forward = Vector3.RotateTowards(transform.forward, tempDis.normalized, 0.10f, PropManager.Instance.AimAngle);
+            transform.forward = Vector3.RotateTowards(transform.forward, toTarget.normalized, 0.10f, PropManager.Instance.AimAngle);
         }
 
         if (!PropManager.Instance.RocketInSkySoundEf.isPlaying)

@@ -19,7 +19,7 @@ public class AIautoAimingMagnet : MonoBehaviour
 
     public bool StopAim = true;
 
-    private int LV = 0;
+    private int stepCount = 0;
     private int CurIdxAI = -1;
     private int OneIdx = -1;
 
@@ -46,13 +46,13 @@ public class AIautoAimingMagnet : MonoBehaviour
 
     private void FixedUpdate()
     {
-        LV++;
-        if (LV % 2 == 0)
+        stepCount++;
+        if (stepCount % 2 == 0)
         {
             return;
         }
-        LV = 0;
-        int temp = 0;
+        stepCount = 0;
+        int nearest = 0;
         OneIdx = -1;
         if (StopAim)
         {
@@ -84,31 +84,31 @@ public class AIautoAimingMagnet : MonoBehaviour
                 if (targets.Count > 1)
                 {
                     // As the rocket: the nearest candidate wins, the player slot Racers included.
-                    temp = OneIdx;
+                    nearest = OneIdx;
                     for (int i = 0; i <= Racers; i++)
                     {
-                        if (targets.ContainsKey(i) && targets[i] < targets[temp])
+                        if (targets.ContainsKey(i) && targets[i] < targets[nearest])
                         {
-                            temp = i;
+                            nearest = i;
                         }
                     }
                 }
                 else
                 {
-                    temp = OneIdx;
+                    nearest = OneIdx;
                 }
 
-                if (CurIdxAI != temp)
+                if (CurIdxAI != nearest)
                 {
-                    if (temp != Racers)
+                    if (nearest != Racers)
                     {
-                        Target = RaceScene.instance.aiCarList[temp].gameObject;
+                        Target = RaceScene.instance.aiCarList[nearest].gameObject;
                     }
                     else
                     {
                         Target = RaceScene.instance.playerCarEngine.gameObject;
                     }
-                    CurIdxAI = temp;
+                    CurIdxAI = nearest;
                 }
             }
             else
@@ -135,9 +135,9 @@ public class AIautoAimingMagnet : MonoBehaviour
 
     private void JudgeAutoAim(Transform self, Transform obj, int idx)
     {
-        Vector3 tempDis = obj.position - self.position;
-        float dis = tempDis.sqrMagnitude;
-        if (Vector3.Angle(self.forward, tempDis) < PropManager.Instance.AimAngle + 10 && dis < PropManager.Instance.AimDissqr / 5f + 500)
+        Vector3 toCar = obj.position - self.position;
+        float dis = toCar.sqrMagnitude;
+        if (Vector3.Angle(self.forward, toCar) < PropManager.Instance.AimAngle + 10 && dis < PropManager.Instance.AimDissqr / 5f + 500)
         {
             targets.Add(idx, dis);
             OneIdx = idx;
@@ -153,22 +153,22 @@ public class AIautoAimingMagnet : MonoBehaviour
         }
         transform.position += transform.forward * speed * Time.deltaTime;
 
-        Vector3 tempDis = Target.transform.position - transform.position;
-        if (tempDis.sqrMagnitude < 2)
+        Vector3 toTarget = Target.transform.position - transform.position;
+        if (toTarget.sqrMagnitude < 2)
         {
             Target.GetComponent<XCarController>().resetCar(false, 0.5f, 15f, XcarAniState.XcarTurnOVer);
             OnEnd();
             return;
         }
 
-        if (Vector3.Angle(transform.forward, tempDis) < PropManager.Instance.AimAngle)
+        if (Vector3.Angle(transform.forward, toTarget) < PropManager.Instance.AimAngle)
         {
-            transform.forward = tempDis.normalized;
+            transform.forward = toTarget.normalized;
         }
 
-        if (!Physics.Raycast(transform.position, tempDis.normalized, tempDis.magnitude + 1, LayerMask.NameToLayer("Road")))
+        if (!Physics.Raycast(transform.position, toTarget.normalized, toTarget.magnitude + 1, LayerMask.NameToLayer("Road")))
         {
-            transform.forward = Vector3.RotateTowards(transform.forward, tempDis.normalized, 0.10f, PropManager.Instance.AimAngle);
+            transform.forward = Vector3.RotateTowards(transform.forward, toTarget.normalized, 0.10f, PropManager.Instance.AimAngle);
         }
 
         if (!PropManager.Instance.RocketInSkySoundEf.isPlaying)
@@ -265,17 +265,17 @@ public class AIautoAimingMagnet : MonoBehaviour
             // long as the pull lasts.
             Target.transform.GetComponent<XCarController>().currentSpeed -= PropManager.Instance.MagnetSpeedReduce;
             MainSelfCar.position += MainSelfCar.forward * PropManager.Instance.MagnetSpeedADD * Time.deltaTime;
-            Vector3 temp = Target.transform.position - MainSelfCar.position;
+            Vector3 toTarget = Target.transform.position - MainSelfCar.position;
             // This turns the magnet object, not the car; the car is steered by the RotateTowards
             // below.
-            if (Vector3.Angle(MainSelfCar.forward, temp) < 5f)
+            if (Vector3.Angle(MainSelfCar.forward, toTarget) < 5f)
             {
-                transform.forward = temp.normalized;
+                transform.forward = toTarget.normalized;
             }
-            if (!Physics.Raycast(MainSelfCar.position, temp.normalized, temp.magnitude + 1, 1 << LayerMask.NameToLayer("Road")))
+            if (!Physics.Raycast(MainSelfCar.position, toTarget.normalized, toTarget.magnitude + 1, 1 << LayerMask.NameToLayer("Road")))
             {
                 // Turns the owner at most 0.1 rad per frame toward the target.
-                MainSelfCar.forward = Vector3.RotateTowards(MainSelfCar.forward, temp.normalized, 0.10f, 5f);
+                MainSelfCar.forward = Vector3.RotateTowards(MainSelfCar.forward, toTarget.normalized, 0.10f, 5f);
             }
 
             if ((Target.transform.position - MainSelfCar.position).sqrMagnitude < 20)

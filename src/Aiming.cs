@@ -16,7 +16,7 @@ public class Aiming : MonoBehaviour
 
     public bool StopAim = true;
 
-    private int LV = 0;
+    private int stepCount = 0;
     private int CurIdxAI = -1;
 
     // Use this for initialization
@@ -36,13 +36,13 @@ public class Aiming : MonoBehaviour
 
     private void FixedUpdate()
     {
-        LV++;
-        if (LV % 2 == 0)
+        stepCount++;
+        if (stepCount % 2 == 0)
         {
             return;
         }
-        LV = 0;
-        int temp = 0;
+        stepCount = 0;
+        int nearest = 0;
         int oneIdx = -1;
         if (StopAim)
         {
@@ -58,10 +58,10 @@ public class Aiming : MonoBehaviour
 
         for (int i = 0; i < Racers; i++)
         {
-            Vector3 tempDis = RaceScene.instance.aiCarList[i].transform.position - main.transform.position;
-            float dis = tempDis.sqrMagnitude;
+            Vector3 toCar = RaceScene.instance.aiCarList[i].transform.position - main.transform.position;
+            float dis = toCar.sqrMagnitude;
             // Tighter than the AI items: exactly AimAngle and AimDissqr / 5, with no extra margin.
-            if (Vector3.Angle(main.transform.forward, tempDis) < PropManager.Instance.AimAngle && dis < PropManager.Instance.AimDissqr / 5f)
+            if (Vector3.Angle(main.transform.forward, toCar) < PropManager.Instance.AimAngle && dis < PropManager.Instance.AimDissqr / 5f)
             {
                 targets.Add(i, dis);
                 oneIdx = i;
@@ -72,18 +72,18 @@ public class Aiming : MonoBehaviour
             if (targets.Count > 1)
             {
                 // The nearest candidate wins.
-                temp = oneIdx;
+                nearest = oneIdx;
                 for (int i = 0; i < Racers; i++)
                 {
-                    if (targets.ContainsKey(i) && targets[i] < targets[temp])
+                    if (targets.ContainsKey(i) && targets[i] < targets[nearest])
                     {
-                        temp = i;
+                        nearest = i;
                     }
                 }
             }
             else
             {
-                temp = oneIdx;
+                nearest = oneIdx;
             }
             if (!PropManager.Instance.AimingSoundEf.isPlaying)
             {
@@ -91,8 +91,8 @@ public class Aiming : MonoBehaviour
             }
             // Unlike the AI scripts, Target is refreshed on every pass, even when the index is
             // unchanged.
-            Target = RaceScene.instance.aiCarList[temp].gameObject;
-            CurIdxAI = temp;
+            Target = RaceScene.instance.aiCarList[nearest].gameObject;
+            CurIdxAI = nearest;
         }
         else if (CurIdxAI > -1)
         {

@@ -43,10 +43,10 @@ public class BombProp : MonoBehaviour
         if (other.gameObject.layer == LayerMask.NameToLayer("Vehicle"))
         {
             // Non-vehicle hits and vehicles without a PropOfCar leave the bomb armed.
-            PropOfCar carCtrlByName = PropManager.Instance.GetPropOfCarFromCollider(other.transform);
-            if (carCtrlByName == null)
+            PropOfCar propOfCar = PropManager.Instance.GetPropOfCarFromCollider(other.transform);
+            if (propOfCar == null)
                 return;
-            carCtrlByName.BeBombHited();
+            propOfCar.BeBombHited();
 
             OnEnd();
 

@@ -111,12 +111,12 @@ public class GameProp : MonoBehaviour
             return;
         }
 
-        XCarController carCtrlByName = other.GetComponent<XCarController>();
-        if (carCtrlByName == null)
+        XCarController carCtrl = other.GetComponent<XCarController>();
+        if (carCtrl == null)
         {
-            carCtrlByName = other.GetComponentInParent<XCarController>();
+            carCtrl = other.GetComponentInParent<XCarController>();
         }
-        if (carCtrlByName == null)
+        if (carCtrl == null)
         {
             return;
         }

@@ -13,7 +13,7 @@ public class MagnetProp : MonoBehaviour
     private Vector3[] points;
     public GameObject Effect;
 
-    private Vector3 temp;
+    private Vector3 toTarget;
     /// <summary>
     /// Degrees; the cone for snapping straight onto the target and the cap on each RotateTowards
     /// step.
@@ -32,22 +32,22 @@ public class MagnetProp : MonoBehaviour
             return;
         }
         transform.position += transform.forward * speed * Time.deltaTime;
-        temp = target.position - transform.position;
-        if (temp.sqrMagnitude < 2)
+        toTarget = target.position - transform.position;
+        if (toTarget.sqrMagnitude < 2)
         {
             target.GetComponent<XCarController>().resetCar(false, 0.5f, 15f, XcarAniState.XcarTurnOVer);
             OnEnd();
             return;
         }
 
-        if (Vector3.Angle(transform.forward, temp) < deltaAngle)
+        if (Vector3.Angle(transform.forward, toTarget) < deltaAngle)
         {
-            transform.forward = temp.normalized;
+            transform.forward = toTarget.normalized;
         }
 
-        if (!Physics.Raycast(transform.position, temp.normalized, temp.magnitude + 1, LayerMask.NameToLayer("Road")))
+        if (!Physics.Raycast(transform.position, toTarget.normalized, toTarget.magnitude + 1, LayerMask.NameToLayer("Road")))
         {
-            transform.forward = Vector3.RotateTowards(transform.forward, temp.normalized, 0.10f, deltaAngle);
+            transform.forward = Vector3.RotateTowards(transform.forward, toTarget.normalized, 0.10f, deltaAngle);
         }
     }
 

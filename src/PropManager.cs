@@ -134,7 +134,7 @@ public class PropManager : MonoBehaviour {
     /// <summary>
     /// Always returns null.
     /// </summary>
-    public XCarController GetTheNearestCarController(Transform player, int Laymast)
+    public XCarController GetTheNearestCarController(Transform player, int layerMask)
     {
         return null;
     }
@@ -174,7 +174,7 @@ public class PropManager : MonoBehaviour {
     /// Returns the closest racer inside a forward cone of the given angle, or null when no race
     /// scene exists or none qualifies.
     /// </summary>
-    public XCarController GetFrontCar(XCarController from, float angel, bool ignorecast = true)
+    public XCarController GetFrontCar(XCarController from, float angle, bool ignorecast = true)
     {
         if (RaceScene.instance == null)
         {
@@ -183,7 +183,7 @@ public class PropManager : MonoBehaviour {
         XCarController result = null;
         XCarController fit = null;
         // The angle is clamped to 0..180 degrees before use.
-        angel = Mathf.Clamp(angel, 0, 180);
+        angle = Mathf.Clamp(angle, 0, 180);
         float dis = 0;
         for (int i = RaceScene.instance.getAllRankedRacers().Length - 1; i >= 0; i--)
         {
@@ -195,7 +195,7 @@ public class PropManager : MonoBehaviour {
             Vector3 dir = result.trans.position - from.trans.position;
 
             // Inside the cone when the angle to the forward axis is under half the given angle.
-            if (Vector3.Dot(from.trans.forward, dir.normalized) > Mathf.Cos(angel * 0.5f * Mathf.Deg2Rad))
+            if (Vector3.Dot(from.trans.forward, dir.normalized) > Mathf.Cos(angle * 0.5f * Mathf.Deg2Rad))
             {
                 // dis of 0 means no candidate yet, so the first match in the cone is taken as-is.
                 if (dis <= 0)

@@ -287,17 +287,17 @@ public class PropOfCar : MonoBehaviour {
             target.GetComponent<XCarController>().currentSpeed -= PropManager.Instance.MagnetSpeedReduce;
             trans.position += trans.forward * PropManager.Instance.MagnetSpeedADD * Time.deltaTime;
 
-            Vector3 temp = target.position - trans.position;
+            Vector3 toTarget = target.position - trans.position;
 
             // Within 5 degrees the car snaps to face the target.
-            if (Vector3.Angle(trans.forward, temp) < 5)
+            if (Vector3.Angle(trans.forward, toTarget) < 5)
             {
-                transform.forward = temp.normalized;
+                transform.forward = toTarget.normalized;
             }
             // Steering toward the target only happens when no road lies between the cars.
-            if (!Physics.Raycast(trans.position, temp.normalized, temp.magnitude + 1 , 1 << LayerMask.NameToLayer("Road")))
+            if (!Physics.Raycast(trans.position, toTarget.normalized, toTarget.magnitude + 1 , 1 << LayerMask.NameToLayer("Road")))
             {
-                trans.forward = Vector3.RotateTowards(trans.forward, temp.normalized, 0.1f, 5);
+                trans.forward = Vector3.RotateTowards(trans.forward, toTarget.normalized, 0.1f, 5);
             }
 
             // sqrMagnitude below 20 is a distance under about 4.47 units.

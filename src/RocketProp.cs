@@ -11,7 +11,7 @@ public class RocketProp : MonoBehaviour {
     private Transform target;
     float speed;
     public GameObject Effect;
-    Vector3 temp;
+    Vector3 toTarget;
     float deltaAngle = 5f;
 
     private void FixedUpdate()
@@ -26,23 +26,23 @@ public class RocketProp : MonoBehaviour {
             transform.position += transform.forward.normalized * 3 * speed * Time.deltaTime;
             return;
         }
-        temp = target.position - transform.position;
+        toTarget = target.position - transform.position;
 
-        Vector3 diss = target.position - RaceScene.instance.playerCarEngine.trans.position;
+        Vector3 fromPlayer = target.position - RaceScene.instance.playerCarEngine.trans.position;
 
-        int sqd = 10;
+        int hitSqrDis = 10;
 
         // If the target is more than about 31.6 units from the player, the hit radius grows from
         // about 3.2 to about 13.4 units.
-        if (diss.sqrMagnitude > 1000)
+        if (fromPlayer.sqrMagnitude > 1000)
         {
-            sqd = 180;
+            hitSqrDis = 180;
         }
         else
         {
-            sqd = 10;
+            hitSqrDis = 10;
         }
-        if (temp.sqrMagnitude < sqd)
+        if (toTarget.sqrMagnitude < hitSqrDis)
         {
             target.GetComponent<XCarController>().resetCar(false, 0.5f, 15, XcarAniState.XcarTurnOVer);
             OnEnd(false);
@@ -50,11 +50,11 @@ public class RocketProp : MonoBehaviour {
         }
 
         // Speed rises as it closes: 5x inside squared distance 1000, 2.5x inside 2000, 1x beyond.
-        if (temp.sqrMagnitude < 1000)
+        if (toTarget.sqrMagnitude < 1000)
         {
             transform.position += transform.forward * speed * Time.deltaTime * 5;
         }
-        else if (temp.sqrMagnitude < 2000)
+        else if (toTarget.sqrMagnitude < 2000)
         {
             transform.position += transform.forward * speed * Time.deltaTime * 2.5f;
         }
@@ -63,15 +63,15 @@ public class RocketProp : MonoBehaviour {
             transform.position += transform.forward * speed * Time.deltaTime;
         }
 
-        temp = target.position - transform.position;
+        toTarget = target.position - transform.position;
 
-        if (Vector3.Angle(transform.forward, temp) < deltaAngle)
+        if (Vector3.Angle(transform.forward, toTarget) < deltaAngle)
         {
-            transform.forward = temp.normalized;
+            transform.forward = toTarget.normalized;
         }
-        if (!Physics.Raycast(transform.position, temp.normalized, temp.magnitude + 1, LayerMask.NameToLayer("Road")))
+        if (!Physics.Raycast(transform.position, toTarget.normalized, toTarget.magnitude + 1, LayerMask.NameToLayer("Road")))
         {
-            transform.forward = Vector3.RotateTowards(transform.forward, temp.normalized, 0.1f, deltaAngle);
+            transform.forward = Vector3.RotateTowards(transform.forward, toTarget.normalized, 0.1f, deltaAngle);
         }
         if (!PropManager.Instance.RocketInSkySoundEf.isPlaying)
         {
@@ -94,10 +94,10 @@ public class RocketProp : MonoBehaviour {
         {
             // Adds the target's current speed so the rocket can catch it.
             speed += target.GetComponent<XCarController>().currentSpeed;
-            temp = target.position - transform.position;
+            toTarget = target.position - transform.position;
             // Beyond about 36 units the rocket gets a lift and triples speed after half a second;
             // closer targets are hit almost at once after 0.1 seconds.
-            if (temp.sqrMagnitude > 1300)
+            if (toTarget.sqrMagnitude > 1300)
             {
                 GetComponent<Rigidbody>().AddForce(new Vector3(0, 20, 10));
                 DelayInvoke.delayDo(() =>

@@ -668,9 +668,9 @@ public class XCarController : MonoBehaviour
         // Steering adds a drag term to next step's acceleration. It combines half the last
         // acceleration, scaled by the steer cosine, with a flat 10% of the current maximum
         // acceleration.
-        float rolllAcc = -currentAcceleration * 0.5f * Mathf.Cos(steerAngle * Mathf.Deg2Rad);
+        float rollAcc = -currentAcceleration * 0.5f * Mathf.Cos(steerAngle * Mathf.Deg2Rad);
 
-        accExtend += (rolllAcc - curMaxAcceleration * 0.1f);
+        accExtend += (rollAcc - curMaxAcceleration * 0.1f);
 
     }
 
