@@ -49,7 +49,7 @@ public class PropOfCar : MonoBehaviour {
         prop = null;
         if (inputProp && !car.isAI)
         {
-            inputProp.ChangeSprite(XGlobal.instance.propImgs[5]);
+            inputProp.ChangeSprite(XGlobal.instance.propImgs[(int)PropType.Random]);
         }
     }
 

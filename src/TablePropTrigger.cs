@@ -93,23 +93,23 @@ public class TablePropTrigger : MonoBehaviour {
 
             if (proptype == TablePropType.SpeedUp)
             {
-                curItem = 0;
+                curItem = (int)PropType.SpeedUp;
             }
             if (proptype == TablePropType.Magnet)
             {
-                curItem = 1;
+                curItem = (int)PropType.Magnet;
             }
             if (proptype == TablePropType.Dynamite)
             {
-                curItem = 2;
+                curItem = (int)PropType.Dynamite;
             }
             if (proptype == TablePropType.Rocket)
             {
-                curItem = 3;
+                curItem = (int)PropType.Rocket;
             }
             if (proptype == TablePropType.Bomb)
             {
-                curItem = 4;
+                curItem = (int)PropType.Bomb;
             }
             // GetItemId replaces the value set from proptype just above.
             curItem = GetItemId(other.transform.parent.parent.GetComponent<XCarController>());
@@ -123,23 +123,23 @@ public class TablePropTrigger : MonoBehaviour {
             {
                 // One draw decides the item.
                 int aiItem = GetItemId(other.transform.parent.parent.GetComponent<XCarController>());
-                if (aiItem == 2)
+                if (aiItem == (int)PropType.Dynamite)
                 {
                     AIDynamite(other);
                 }
-                else if (aiItem == 4)
+                else if (aiItem == (int)PropType.Bomb)
                 {
                     AIboom(other);
                 }
-                else if (aiItem == 0)
+                else if (aiItem == (int)PropType.SpeedUp)
                 {
                     SpeeUpbyItemEnter(other.transform.parent.parent.GetComponent<XCarController>());
                 }
-                else if (aiItem == 3)
+                else if (aiItem == (int)PropType.Rocket)
                 {
                     AIautoRocket(other);
                 }
-                else if (aiItem == 1)
+                else if (aiItem == (int)PropType.Magnet)
                 {
                     AIautoMagnet(other);
                 }
@@ -174,26 +174,26 @@ public class TablePropTrigger : MonoBehaviour {
     /// </summary>
     private void GetProp()
     {
-        if (curItem == 1)
+        if (curItem == (int)PropType.Magnet)
         {
 
             GameUI.instance.transform.Find("BaseUI/PropBtn/Magnet").gameObject.SetActive(true);
             RaceScene.instance.playerCarEngine.GetComponent<PropOfCar>().SetAimState(false);
         }
-        else if (curItem == 3)
+        else if (curItem == (int)PropType.Rocket)
         {
             GameUI.instance.transform.Find("BaseUI/PropBtn/Rocket").gameObject.SetActive(true);
             RaceScene.instance.playerCarEngine.GetComponent<PropOfCar>().SetAimState(false);
         }
-        else if (curItem == 0)
+        else if (curItem == (int)PropType.SpeedUp)
         {
             GameUI.instance.transform.Find("BaseUI/PropBtn/SpeedUp").gameObject.SetActive(true);
         }
-        else if (curItem == 2)
+        else if (curItem == (int)PropType.Dynamite)
         {
             GameUI.instance.transform.Find("BaseUI/PropBtn/Dynamite").gameObject.SetActive(true);
         }
-        else if (curItem == 4)
+        else if (curItem == (int)PropType.Bomb)
         {
             GameUI.instance.transform.Find("BaseUI/PropBtn/Bomb").gameObject.SetActive(true);
         }
@@ -346,44 +346,44 @@ public class TablePropTrigger : MonoBehaviour {
     {
         if (XGlobal.instance.curCfgMatch.proptype == XGameConfigs.PropTypeSet.Rocket_set)
         {
-            return 3;
+            return (int)PropType.Rocket;
         }
         else if (XGlobal.instance.curCfgMatch.proptype == XGameConfigs.PropTypeSet.Magnet_set)
         {
-            return 1;
+            return (int)PropType.Magnet;
         }
         else if (XGlobal.instance.curCfgMatch.proptype == XGameConfigs.PropTypeSet.SpeedUp_set)
         {
-            return 0;
+            return (int)PropType.SpeedUp;
         }
         else if (XGlobal.instance.curCfgMatch.proptype == XGameConfigs.PropTypeSet.Bomb_set)
         {
-            return 4;
+            return (int)PropType.Bomb;
         }
         if (curCar.rankIdx == 1)
         {
-            return 4;
+            return (int)PropType.Bomb;
         }
         if (curCar.rankIdx == 2)
         {
             // Rank 2 gets Rocket 36%, Dynamite 24% and Magnet 40%.
-            return RandomIdx(RandomIdx(3, 2), 1);
+            return RandomIdx(RandomIdx((int)PropType.Rocket, (int)PropType.Dynamite), (int)PropType.Magnet);
         }
         if (curCar.rankIdx == 3)
         {
             // Rank 3 gets Dynamite 36%, SpeedUp 24% and Rocket 40%.
-            return RandomIdx(RandomIdx(2, 0), 3);
+            return RandomIdx(RandomIdx((int)PropType.Dynamite, (int)PropType.SpeedUp), (int)PropType.Rocket);
         }
         if (curCar.rankIdx == 4)
         {
             // Rank 4 gets Magnet 36%, SpeedUp 24% and Magnet again 40%, so Magnet 76% in total.
-            return RandomIdx(RandomIdx(1, 0), 1);
+            return RandomIdx(RandomIdx((int)PropType.Magnet, (int)PropType.SpeedUp), (int)PropType.Magnet);
         }
         if (curCar.rankIdx >= 5)
         {
-            return 0;
+            return (int)PropType.SpeedUp;
         }
-        return 0;
+        return (int)PropType.SpeedUp;
     }
 
     int RandomIdx(int idx, int otheridx)
