@@ -281,7 +281,7 @@ public class UISelectMatch : BaseUI
             // lastPlaySubLv holds the championship and race index joined as text, e.g.
             // championship 2 race 5 gives "25"; multi-digit indices can make two pairs match the
             // same text.
-            if (Equals(XGlobal.curBigLv,lastPlayBigLv) && (XGlobal.curBigLv + "" + j).Equals(lastPlayInfo))
+            if (XGlobal.curBigLv == lastPlayBigLv && (XGlobal.curBigLv + "" + j).Equals(lastPlayInfo))
             {
                 // Turning this on raises OnSelectChanged at once, which fills in the detail panel.
                 uiItem.toggle.isOn = true;
@@ -311,7 +311,7 @@ public class UISelectMatch : BaseUI
             // The delay gives the layout time to size the item root before its height is read.
             DelayInvoke.delayDo(delegate ()
             {
-                if (Equals(XGlobal.curBigLv,lastPlayBigLv) && selectedItem != null )
+                if (XGlobal.curBigLv == lastPlayBigLv && selectedItem != null )
                 {
                     //重复进入同一场次界面    根据上次选中的场次  自动偏移滑动列表的位置
                     float tmp =  (selectedItem.index - 1.5f);
