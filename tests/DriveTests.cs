@@ -4,7 +4,7 @@ using Xunit;
 using State = XCarController.CarState;
 using Nos = XCarController.NosState;
 
-// Jobs 2, 3 and 4: a race driven with the touch buttons, drift and nitro, and the car put back on the track.
+// A race driven with the touch buttons, drift and nitro, and the car put back on the track.
 public class DriveTests
 {
 	static GameObject Btn (string name)

@@ -2,7 +2,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// Item boxes, the player's items, AI items and PropManager/GameProp (jobs 6, 7, 8 and 15).
+// Item boxes, the player's items, AI items and PropManager/GameProp.
 public class ItemTests
 {
 	static readonly string[] Items = { "Rocket", "Magnet", "SpeedUp", "Dynamite", "Bomb" };
