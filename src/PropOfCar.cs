@@ -267,7 +267,7 @@ public class PropOfCar : MonoBehaviour {
             target = trans.Find("Self/rc/PropRsy/PropRsy").GetComponent<Aiming>().Target.transform;
             GameUI.instance.AimingTip.gameObject.SetActive(false);
         }
-        trans.GetComponent<XCarController>().OutController = true;
+        car.OutController = true;
         SetAimState(true);
         while (over)
         {
@@ -317,7 +317,7 @@ public class PropOfCar : MonoBehaviour {
         }
 
 
-        trans.GetComponent<XCarController>().OutController = false;
+        car.OutController = false;
         lr.gameObject.SetActive(false);
     }
 
